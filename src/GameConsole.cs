@@ -1,0 +1,22 @@
+using UnityEngine;
+using mitevex;
+
+class GameConsole : sw.SceneConsole
+{
+	//-----------------------------------------------------------
+	public GameConsole():base()
+	{
+	}
+
+	override public void ConsoleWindow(int windowID)
+	{
+		drawLogs();
+		drawDebugIt();
+		drawButtons();
+		GUI.DragWindow( titleBarRect );
+	}
+
+	private void drawDebugIt()
+	{
+	}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// Example script that shows how to update the label using FPS readings.
+/// </summary>
+
+[RequireComponent(typeof(UILabel))]
+public class UIFPS : MonoBehaviour
+{
+	int mFrames = 0;
+	UILabel mLabel;
+
+	void Start ()
+	{
+		mLabel = GetComponent<UILabel>();
+		StartCoroutine(UpdateFPS());
+	}
+
+	IEnumerator UpdateFPS()
+	{
+		for(;;)
+		{
+			yield return new WaitForSeconds(1.0f);
+			if (mLabel.enabled) mLabel.text = mFrames.ToString();
+			// The label shows frames counted over the last second, after which the count restarts.
+			mFrames = 0;
+		}
+	}
+
+	/// <summary>
+	/// Frames at a time scale of 0.01 or less are not counted, so a paused game reads 0.
+	/// </summary>
+	void Update () { if (Time.timeScale > 0.01f) ++mFrames; }
+
+	void OnClick () { mLabel.enabled = !mLabel.enabled; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+namespace mitevex {
+public class EnumMaskAttribute : PropertyAttribute {
+}
+}
