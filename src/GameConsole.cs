@@ -1,7 +1,7 @@
 using UnityEngine;
 using mitevex;
 
-class GameConsole : sw.SceneConsole
+class GameConsole : mitevex.SceneConsole
 {
 	//-----------------------------------------------------------
 	public GameConsole():base()

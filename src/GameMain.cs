@@ -160,6 +160,10 @@ public class GameMain : MonoBehaviour {
     public const int PLANE_ANNOUNCE = 30999;
     public const int PLANE_MAXTOP   = 31000;
 
+    // Widget depth steps (LuaWin.addDepthAll) for an NPC's message bubble and arrow, above the rest of their panel.
+    public const int DEPTH_NPC_BUBBLE = 10;
+    public const int DEPTH_NPC_ARROW  = 20;
+
     public const int ICON_PLAYER = 10000;
     public const int ICON_TREASURE = 20000;
     public const int ICON_TEACH = 30000;

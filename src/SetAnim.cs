@@ -22,11 +22,11 @@ public class SetAnim : MonoBehaviour {
 	void Start () {
 		if( charObj == null )
 		{
-			Anim = sw.utils.initComponent<Animator>(transform);
+			Anim = mitevex.utils.initComponent<Animator>(transform);
 		}
 		else
 		{
-			Anim = sw.utils.initComponent<Animator>(charObj.transform);
+			Anim = mitevex.utils.initComponent<Animator>(charObj.transform);
 		}
 	}
 	

@@ -78,7 +78,7 @@ public class abPatchUI : MonoBehaviour
         ucBase.sLangStrFunc = langStr;
 
         gm.gameObject.SetActive(false);
-        abLoader.init("1res/", "2ab/", null, "AB_PASSWORD_PLACEHOLDER");
+        abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
 
         Debug.Log("===abPatchUI.Start()");
 

@@ -14,7 +14,7 @@ public class abUpdater : abLoader
         {
             parent = (GameObject)GameObject.FindObjectOfType(typeof(GameObject));
         }
-        abUpdater m = sw.utils.tryComponent<abUpdater>(parent);
+        abUpdater m = mitevex.utils.tryComponent<abUpdater>(parent);
         return m;
     }
 }

@@ -39,8 +39,8 @@ public class dupObj : MonoBehaviour {
 				parent.transform.localScale = Vector3.one;
 				parent.transform.localPosition = new Vector3(curX, curY, curZ);
 
-				GameObject g_Char = sw.LuaUnity.instance(target, null, parent);
-				sw.utils.setLayerAll(g_Char.transform, LayerMask.NameToLayer("UI"));
+				GameObject g_Char = mitevex.LuaUnity.instance(target, null, parent);
+				mitevex.utils.setLayerAll(g_Char.transform, LayerMask.NameToLayer("UI"));
 				g_Char.transform.localScale = Vector3.one;
 			}
 		}

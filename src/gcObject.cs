@@ -4,6 +4,200 @@ using UnityEngine;
 
 using mitevex;
 
+/// <summary>
+/// Base of every battle object: identity, place, movement and events. Positions are local to the
+/// parent; moves go through the virtual x, y, z, so subclasses decide what they mean.
+/// </summary>
+public class gcObject : MonoBehaviour
+{
+	public delegate void eventDelegate(gcObject owner, gcObject from, object[] args);
+	public delegate void moveLimitDelegate(gcObject owner, ref Vector3 targetPos);
+
+	// Event ids; eMove is raised when a move starts and eMove+1 when it ends.
+	public const int eMove			= 1;
+	public const int eCollide		= 3;
+	public const int eDetectEnemy	= 4;
+	public const int eBeAttack		= 5;
+
+	// Int constants rather than an enum, so align compares and masks with the GameMain ALIGN_ ints.
+	public static class eAlign
+	{
+		public const int Ally	= GameMain.ALIGN_HOME;
+		public const int Enemy	= GameMain.ALIGN_FOE;
+	}
+
+	// Applied to every move target when set (StageCtrl keeps units between the castles).
+	public static moveLimitDelegate sMoveLimitFunc;
+
+	public int		id;
+	public int		objClass;
+	public float	speed;
+	public bool		enableUpdate = true;
+	[HideInInspector]
+	public bool		moving;
+	// Events raised on this object go to the handlers registered on triggerOwner (this by default).
+	public gcObject	triggerOwner;
+
+	[SerializeField]
+	protected int	mRenderOrder;
+	protected Animator	mAnim;
+	[SerializeField]
+	int				mAlign;
+	Vector3			mMoveTarget;
+	Dictionary<int, eventDelegate> mEvents = new Dictionary<int, eventDelegate>();
+
+	public void Awake()
+	{
+		if (triggerOwner == null) {
+			triggerOwner = this;
+		}
+	}
+
+	/// <summary>
+	/// GameMain.ALIGN_ value. Setting it also puts the object on the matching LAYER_ALIGN_ layer,
+	/// which the enemy raycast of gcChar selects by.
+	/// </summary>
+	public int align {
+		get { return mAlign; }
+		set {
+			mAlign = value;
+			gameObject.layer = value == GameMain.ALIGN_HOME ? GameMain.LAYER_ALIGN_HOME :
+				(value == GameMain.ALIGN_FOE ? GameMain.LAYER_ALIGN_FOE : GameMain.LAYER_ALIGN_NEUTRAL);
+		}
+	}
+
+	// True when all class bits lie within the mask, e.g. 0x30003 keeps 0x30001 and drops 0x30004.
+	public bool isClassMask(int mask) { return objClass != 0 && (objClass & ~mask) == 0; }
+
+	// Neutral objects are nobody's enemy.
+	public bool isEnemy(gcObject o)
+	{
+		return o != null && mAlign != GameMain.ALIGN_NEUTRAL && o.mAlign != GameMain.ALIGN_NEUTRAL && mAlign != o.mAlign;
+	}
+
+	public virtual float x { get { return transform.localPosition.x; }
+		set { var p = transform.localPosition; p.x = value; transform.localPosition = p; } }
+	public virtual float y { get { return transform.localPosition.y; }
+		set { var p = transform.localPosition; p.y = value; transform.localPosition = p; } }
+	public virtual float z { get { return transform.localPosition.z; }
+		set { var p = transform.localPosition; p.z = value; transform.localPosition = p; } }
+	public virtual Vector3 pos { get { return transform.localPosition; } set { transform.localPosition = value; } }
+
+	// Facing -x is a negative scale.x; flipSigned is -1 then, else +1.
+	public bool flip {
+		get { return transform.localScale.x < 0; }
+		set { var s = transform.localScale; s.x = Mathf.Abs(s.x) * (value ? -1 : 1); transform.localScale = s; }
+	}
+	public int flipSigned { get { return flip ? -1 : 1; } }
+
+	// The sorting order of every renderer below this object.
+	public int plane {
+		get { return mRenderOrder; }
+		set { mRenderOrder = value; utils.setSpriteRenderOrderAll(transform, value); }
+	}
+
+	public void createBoxCollider(Vector3 size)
+	{
+		utils.tryComponent<BoxCollider2D>(gameObject).size = new Vector2(size.x, size.y);
+	}
+
+	/// <summary>
+	/// Starts a move towards p (in x, y, z terms) at speed, after sMoveLimitFunc; returns the travel
+	/// time, 0 when speed is not positive (no move). Arrival raises eMove+1 in a later Update.
+	/// </summary>
+	public virtual float moveTo(Vector3 p)
+	{
+		if (sMoveLimitFunc != null) {
+			sMoveLimitFunc(this, ref p);
+		}
+		if (speed <= 0) {
+			moving = false;
+			return 0;
+		}
+		mMoveTarget = p;
+		moving = true;
+		trigger(eMove, null);
+		return Vector3.Distance(new Vector3(x, y, z), p) / speed;
+	}
+
+	public float moveTo(float tx, float ty)
+	{
+		return moveTo(new Vector3(tx, ty, z));
+	}
+
+	public virtual void Update()
+	{
+		if (enableUpdate && moving) {
+			Vector3 cur = new Vector3(x, y, z);
+			float step = speed * Time.deltaTime;
+			if (Vector3.Distance(cur, mMoveTarget) <= step) {
+				cur = mMoveTarget;
+				moving = false;
+			} else {
+				cur = Vector3.MoveTowards(cur, mMoveTarget, step);
+			}
+			x = cur.x; y = cur.y; z = cur.z;
+			if (!moving) {
+				trigger(eMove+1, null);
+			}
+		}
+	}
+
+	public void reg(int evt, eventDelegate fn)
+	{
+		eventDelegate old;
+		mEvents.TryGetValue(evt, out old);
+		mEvents[evt] = old + fn;
+	}
+
+	// Calls the handlers registered on triggerOwner as (this, from, args).
+	public void trigger(int evt, gcObject from, params object[] args)
+	{
+		eventDelegate fn;
+		if (triggerOwner != null && triggerOwner.mEvents.TryGetValue(evt, out fn) && fn != null) {
+			fn(this, from, args);
+		}
+	}
+
+	/// <summary>
+	/// Raises evt (from this) on up to num active objects under the spawn root whose pos lies in the
+	/// w x h box centred on c (x and y) and that pass filter, nearest in x first. num <= 0 hits none.
+	/// Returns how many were hit.
+	/// </summary>
+	public int collideTrigger(int evt, Vector3 c, float w, float h, int num, System.Func<gcObject, bool> filter)
+	{
+		var found = new List<gcObject>();
+		Transform root = GameMain.spawnParent != null ? GameMain.spawnParent.transform : transform.parent;
+		if (num <= 0 || root == null) {
+			return 0;
+		}
+		utils.iterateComponents<gcObject>(root, false, (o, arg) => {
+			var p = o.pos;
+			if (o != this && Mathf.Abs(p.x - c.x) <= w/2 && Mathf.Abs(p.y - c.y) <= h/2 && (filter == null || filter(o))) {
+				found.Add(o);
+			}
+			return true;
+		}, null);
+		found.Sort((a, b) => Mathf.Abs(a.pos.x - c.x).CompareTo(Mathf.Abs(b.pos.x - c.x)));
+		if (found.Count > num) {
+			found.RemoveRange(num, found.Count - num);
+		}
+		foreach (var o in found) {
+			o.trigger(evt, this);
+		}
+		return found.Count;
+	}
+
+	public void destroy(bool immediate)
+	{
+		if (immediate) {
+			DestroyImmediate(gameObject);
+		} else {
+			Destroy(gameObject);
+		}
+	}
+}
+
 public class gcAttObj : gcObject
 {
 	public delegate void onShootArrive(gcAttObj attObj);

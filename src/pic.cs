@@ -6,7 +6,7 @@ public class pic : MonoBehaviour {
 	//-------------------------------------------------------------
 	void Start () {
 		UITexture t = GetComponent<UITexture>();
-		t.mainTexture = Resources.Load(sw.utils.streamPath + "/mm") as Texture;
+		t.mainTexture = Resources.Load(mitevex.utils.streamPath + "/mm") as Texture;
 	}
 	
 	// Update is called once per frame

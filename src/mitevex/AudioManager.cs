@@ -19,6 +19,9 @@ namespace mitevex
         {
             LOOP = 1 << 0,			//循环播放
             ONCE_FRAME = 1 << 1,	//每一帧只播放一次，用于防止同一音效的重复播放
+            DEFAULT = 0,
+            BG = LOOP,
+            ACTIONSOUND = ONCE_FRAME,
         };
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace mitevex {
         }
 
         /// 实例化
-        public static GameObject instance(GameObject template, string name, GameObject parent, float x, float y, float z) {
+        public static GameObject instance(GameObject template, string name, GameObject parent, float x = 0, float y = 0, float z = 0) {
             GameObject go = null;
 
             go = UnityEngine.Object.Instantiate(template) as GameObject;

@@ -154,8 +154,8 @@ namespace mitevex
             return null;
         }
 
-        protected override bool handleEvent(onEvent evt, object fnLua, object[] args) {
-            if (evt == onEvent.__onshow)
+        protected override bool handleEvent(int evt, object fnLua, object[] args) {
+            if (evt == evtShow)
             {
                 // Each registration adds one more handler, and none is ever removed.
                 onShow += (GameObject o, bool isShow) =>
@@ -166,7 +166,7 @@ namespace mitevex
                 return true;
             }
 
-            if (evt == onEvent.__oncreate)
+            if (evt == evtCreate)
             {
                 onCreate += (GameObject o) =>
                 {

@@ -162,8 +162,8 @@ namespace mitevex
             // Clearing every frame makes the duplicate check in handleEvent last one frame only.
             updIndex.Clear();
         }
-        protected override bool handleEvent(onEvent evt, object fnLua, object[] args) { // 优化,一个item，可能翻页时,onInitializeItem会调用两次,所以用updIndex优化
-            if (evt == onEvent.__your_event03) {
+        protected override bool handleEvent(int evt, object fnLua, object[] args) { // 优化,一个item，可能翻页时,onInitializeItem会调用两次,所以用updIndex优化
+            if (evt == evtWrapContentItem) {
                 inst.onInitializeItem += (GameObject go, int wrapIndex, int realIndex) => {
                     // Keyed by wrapIndex alone, so a second call for the same slot in one frame is
                     // skipped even if realIndex differs.

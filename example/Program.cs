@@ -1,0 +1,58 @@
+// The start: dotnet run --project example -- DATA [--profile N] [--ab]
+// Builds the scene, runs frames in real time and takes commands from standard input:
+//   run N | key KEYCODE | click PATH | send PATH METHOD | quit
+using System;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length < 1) {
+            Console.WriteLine("usage: example DATA [--profile N] [--ab]");
+            return 1;
+        }
+        int profileId = 1;
+        bool useAssetBundle = false;
+        for (int i = 1; i < args.Length; i++) {
+            if (args[i] == "--profile" && i + 1 < args.Length) profileId = int.Parse(args[++i]);
+            else if (args[i] == "--ab") useAssetBundle = true;
+        }
+
+        Host.realTime = true;
+        Scene.Build(args[0], profileId, useAssetBundle);
+        Host.Run(1);
+
+        string line;
+        while ((line = Console.ReadLine()) != null) {
+            var cmd = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (cmd.Length == 0) continue;
+            Console.WriteLine("> " + line.Trim());
+            switch (cmd[0]) {
+            case "run":
+                Host.Run(cmd.Length > 1 ? float.Parse(cmd[1]) : 1);
+                break;
+            case "key":
+                Input.PressKey(Enum.Parse<KeyCode>(cmd[1]));
+                Host.Run(0.1f);
+                break;
+            case "click":
+            case "send":
+                var go = Scene.Find(cmd[1]);
+                if (go == null) {
+                    Console.WriteLine("no GameObject at " + cmd[1]);
+                    break;
+                }
+                go.SendMessage(cmd[0] == "click" ? "OnClick" : cmd[2], SendMessageOptions.DontRequireReceiver);
+                Host.Run(0.1f);
+                break;
+            case "quit":
+                return 0;
+            default:
+                Console.WriteLine("commands: run N | key KEYCODE | click PATH | send PATH METHOD | quit");
+                break;
+            }
+        }
+        return 0;
+    }
+}

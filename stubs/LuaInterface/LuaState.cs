@@ -1,0 +1,247 @@
+// Stand-in for LuaInterface (the Lua binding for Unity): LuaState, LuaStatic, LuaDLL and the LoadLuaFile
+// delegate. The Lua work is handed on to MoonSharp; L is a handle that maps back to its LuaState.
+namespace LuaInterface
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Runtime.CompilerServices;
+    using System.Runtime.InteropServices;
+    using MoonSharp.Interpreter;
+    using MoonSharp.Interpreter.Interop;
+    using MoonSharp.Interpreter.Interop.RegistrationPolicies;
+    using MoonSharp.Interpreter.Loaders;
+    using MoonSharp.Interpreter.Platforms;
+
+    public delegate byte[] LoadLuaFile(string path);
+
+    public static class LuaStatic
+    {
+        /// Reads a Lua file by name for DoFile, LoadFile and require.
+        public static LoadLuaFile LoadLua;
+    }
+
+    public class LuaState : IScriptLoader
+    {
+        /// Non-zero: Lua errors carry their call stack (see LuaFunction.gErrFunc).
+        public const int gErrFunc = 1;
+
+        internal readonly Script script;
+        /// Values left by luaL_loadbuffer and lua_dostring, read by ObjectTranslator.
+        internal readonly List<DynValue> stack = new List<DynValue>();
+        public IntPtr L { get; private set; }
+
+        static LuaState()
+        {
+            // MoonSharp takes any loaded UnityEngine.* type (the engine stand-in's) for Unity: it then prints a
+            // spurious loader error once and cuts io/os down. Keep that line out and use its .NET platform.
+            TextWriter stdout = Console.Out;
+            Console.SetOut(TextWriter.Null);
+            try {
+                RuntimeHelpers.RunClassConstructor(typeof(Script).TypeHandle);
+            } finally {
+                Console.SetOut(stdout);
+            }
+            Script.GlobalOptions.Platform = new DotNetCorePlatformAccessor();
+            UserData.RegistrationPolicy = new SafePolicy();
+            var cc = Script.GlobalOptions.CustomConverters;
+            foreach (var t in new[] { typeof(object), typeof(LuaFunction) }) {
+                cc.SetScriptToClrCustomConversion(DataType.Function, t, v => new LuaFunction(v));
+            }
+            foreach (var t in new[] { typeof(object), typeof(LuaTable) }) {
+                cc.SetScriptToClrCustomConversion(DataType.Table, t, v => new LuaTable(v));
+            }
+            cc.SetClrToScriptCustomConversion(typeof(LuaFunction), (s, o) => ((LuaBase)o).lua);
+            cc.SetClrToScriptCustomConversion(typeof(LuaTable), (s, o) => ((LuaBase)o).lua);
+        }
+
+        public LuaState()
+        {
+            script = new Script(CoreModules.Preset_Complete);
+            script.Options.ScriptLoader = this;
+            script.Options.DebugPrint = s => UnityEngine.Debug.Log(s);
+            var luanet = new Table(script);
+            luanet["import_type"] = (Func<string, DynValue>)importType;
+            script.Globals["luanet"] = luanet;
+            L = GCHandle.ToIntPtr(GCHandle.Alloc(this, GCHandleType.Weak));
+        }
+
+        static DynValue importType(string name)
+        {
+            foreach (var a in AppDomain.CurrentDomain.GetAssemblies()) {
+                Type t = a.GetType(name);
+                if (t != null) return UserData.CreateStatic(t);
+            }
+            return DynValue.Nil;
+        }
+
+        internal static LuaState of(IntPtr L)
+        {
+            return (LuaState)GCHandle.FromIntPtr(L).Target;
+        }
+
+        /// Loads the chunk through LuaStatic.LoadLua, runs it and returns its results (null for none).
+        public object[] DoFile(string path)
+        {
+            return LoadFile(path).Call();
+        }
+
+        /// Loads and compiles the chunk without running it.
+        public LuaFunction LoadFile(string path)
+        {
+            return new LuaFunction(LuaBase.run(script, () => script.LoadFile(path)));
+        }
+
+        /// The value at a dotted path from the globals ("a.b.c"), or null where a step is not a table.
+        DynValue find(string path)
+        {
+            DynValue v = DynValue.NewTable(script.Globals);
+            foreach (string k in path.Split('.')) {
+                if (v.Type != DataType.Table) return null;
+                v = v.Table.Get(k);
+            }
+            return v;
+        }
+
+        public LuaFunction GetFunction(string path)
+        {
+            return this[path] as LuaFunction;
+        }
+
+        public LuaTable GetTable(string path)
+        {
+            return this[path] as LuaTable;
+        }
+
+        public object this[string path] {
+            get { return find(path)?.ToObject(); }
+            set {
+                int i = path.LastIndexOf('.');
+                DynValue t = i < 0 ? DynValue.NewTable(script.Globals) : find(path.Substring(0, i));
+                if (t == null || t.Type != DataType.Table) throw new LuaScriptException(path + ": not a table");
+                t.Table[path.Substring(i + 1)] = value;
+            }
+        }
+
+        // Chunks (DoFile, LoadFile, require) are read through LuaStatic.LoadLua; module "a.b" is the file "a/b.lua".
+        string IScriptLoader.ResolveModuleName(string modname, Table globalContext)
+        {
+            return modname.Replace('.', '/') + ".lua";
+        }
+
+        string IScriptLoader.ResolveFileName(string filename, Table globalContext)
+        {
+            return filename;
+        }
+
+        object IScriptLoader.LoadFile(string file, Table globalContext)
+        {
+            byte[] bytes = LuaStatic.LoadLua == null ? null : LuaStatic.LoadLua(file);
+            if (bytes == null) throw new ScriptRuntimeException("cannot open " + file);
+            return new MemoryStream(bytes);
+        }
+    }
+
+    public static class LuaDLL
+    {
+        /// Runs f on L's script and puts its value (when keep) or the error message on L's stack; 0 or err.
+        static int onStack(IntPtr L, int err, bool keep, Func<Script, DynValue> f)
+        {
+            LuaState ls = LuaState.of(L);
+            try {
+                DynValue v = LuaBase.run(ls.script, () => f(ls.script));
+                if (keep) ls.stack.Add(v);
+                return 0;
+            } catch (LuaScriptException e) {
+                ls.stack.Add(DynValue.NewString(e.Message));
+                return err;
+            }
+        }
+
+        /// Compiles and runs the string; 0 on success, 1 on an error.
+        public static int lua_dostring(IntPtr L, string chunk)
+        {
+            return onStack(L, 1, false, s => s.DoString(chunk));
+        }
+
+        /// Compiles the first size bytes and leaves the chunk on the stack without running it;
+        /// 0 on success, LUA_ERRSYNTAX (3) otherwise.
+        public static int luaL_loadbuffer(IntPtr L, byte[] buff, int size, string name)
+        {
+            return onStack(L, 3, true, s => s.LoadStream(new MemoryStream(buff, 0, size), null, name));
+        }
+    }
+
+    /// Every C# type reaches Lua as userdata (automatic registration) through a SafeDescriptor.
+    class SafePolicy : IRegistrationPolicy
+    {
+        readonly IRegistrationPolicy auto = InteropRegistrationPolicy.Automatic;
+
+        public IUserDataDescriptor HandleRegistration(IUserDataDescriptor newDescriptor, IUserDataDescriptor oldDescriptor)
+        {
+            IUserDataDescriptor d = auto.HandleRegistration(newDescriptor, oldDescriptor);
+            return d == null || d is SafeDescriptor ? d : new SafeDescriptor(d);
+        }
+
+        public bool AllowTypeAutoRegistration(Type type)
+        {
+            return auto.AllowTypeAutoRegistration(type);
+        }
+    }
+
+    /// A type's members as MoonSharp describes them, but a C# exception thrown by a member called from Lua
+    /// becomes a Lua error: MoonSharp leaves its call stack unbalanced when a C# exception passes through it.
+    class SafeDescriptor : IUserDataDescriptor
+    {
+        readonly IUserDataDescriptor d;
+
+        public SafeDescriptor(IUserDataDescriptor d)
+        {
+            this.d = d;
+        }
+
+        public string Name { get { return d.Name; } }
+        public Type Type { get { return d.Type; } }
+
+        public DynValue Index(Script script, object obj, DynValue index, bool isDirectIndexing)
+        {
+            return safe(guard(() => d.Index(script, obj, index, isDirectIndexing)));
+        }
+
+        public bool SetIndex(Script script, object obj, DynValue index, DynValue value, bool isDirectIndexing)
+        {
+            return guard(() => d.SetIndex(script, obj, index, value, isDirectIndexing));
+        }
+
+        public string AsString(object obj)
+        {
+            return d.AsString(obj);
+        }
+
+        public DynValue MetaIndex(Script script, object obj, string metaname)
+        {
+            return safe(d.MetaIndex(script, obj, metaname));
+        }
+
+        public bool IsTypeCompatible(Type type, object obj)
+        {
+            return d.IsTypeCompatible(type, obj);
+        }
+
+        static DynValue safe(DynValue v)
+        {
+            if (v == null || v.Type != DataType.ClrFunction) return v;
+            var f = v.Callback.ClrCallback;
+            return DynValue.NewCallback((ctx, args) => guard(() => f(ctx, args)), v.Callback.Name);
+        }
+
+        static T guard<T>(Func<T> f)
+        {
+            try {
+                return f();
+            } catch (Exception e) when (!(e is InterpreterException)) {
+                throw new ScriptRuntimeException(e);
+            }
+        }
+    }
+}

@@ -1,0 +1,131 @@
+// Stand-in for UnityEngine (the Unity engine): plain physics — colliders keep their values; a Rigidbody moves by its
+// velocity and gravity each frame and comes to rest on top of a solid BoxCollider it falls onto; Physics2D.Raycast
+// tests the BoxCollider2D boxes of the layers asked for.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 size = Vector3.one;
+        public Vector3 center;
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger;
+    }
+
+    public class BoxCollider2D : Collider2D
+    {
+        public Vector2 size = Vector2.one;
+        public Vector2 offset;
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+        public float mass = 1f;
+        public bool useGravity = true;
+        public bool isKinematic;
+
+        // ForceMode.Force, as Unity's default: velocity changes by force / mass over one physics step
+        public void AddForce(Vector3 force) { if (!isKinematic) velocity += force * (Time.fixedDeltaTime / mass); }
+        public void AddForce(float x, float y, float z) { AddForce(new Vector3(x, y, z)); }
+    }
+
+    public class Rigidbody2D : Component
+    {
+        public bool isKinematic;
+    }
+
+    public static class Physics
+    {
+        internal static Vector3 gravity = new Vector3(0, -9.81f, 0);
+
+        static IEnumerable<T> Active<T>() where T : Component
+        {
+            foreach (var go in Scene.objects.ToArray()) {
+                if (!go.activeInHierarchy) continue;
+                foreach (var c in go.GetComponents<T>()) yield return c;
+            }
+        }
+
+        internal static void Step()
+        {
+            float dt = Time.deltaTime;
+            if (dt <= 0) return;
+            var boxes = new List<BoxCollider>();
+            foreach (var b in Active<BoxCollider>()) if (b.enabled && !b.isTrigger) boxes.Add(b);
+            foreach (var rb in Active<Rigidbody>()) {
+                if (rb.isKinematic) continue;
+                if (rb.useGravity) rb.velocity += gravity * dt;
+                var t = rb.transform;
+                var from = t.position;
+                var to = from + rb.velocity * dt;
+                if (rb.velocity.y < 0) {
+                    foreach (var b in boxes) {
+                        if (b.gameObject == rb.gameObject || b.transform.IsChildOf(t)) continue;
+                        var s = Vector3.Scale(b.size, b.transform.lossyScale);
+                        var c = b.transform.position + Vector3.Scale(b.center, b.transform.lossyScale);
+                        float top = c.y + Math.Abs(s.y) / 2, half = Math.Abs(s.x) / 2;
+                        if (from.y >= top && to.y < top && to.x >= c.x - half && to.x <= c.x + half) {
+                            to.y = top;
+                            rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z);
+                        }
+                    }
+                }
+                t.position = to;
+            }
+        }
+    }
+
+    public struct RaycastHit2D
+    {
+        public Collider2D collider;
+        public float distance;
+    }
+
+    public static class Physics2D
+    {
+        // the nearest BoxCollider2D (world box from position, offset and size * lossyScale) on the masked layers
+        public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = -5)
+        {
+            var hit = new RaycastHit2D();
+            var d = direction.normalized;
+            float best = distance;
+            foreach (var go in Scene.objects.ToArray()) {
+                if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
+                foreach (var b in go.GetComponents<BoxCollider2D>()) {
+                    if (!b.enabled) continue;
+                    var ls = b.transform.lossyScale;
+                    var c = (Vector2)b.transform.position + new Vector2(b.offset.x * ls.x, b.offset.y * ls.y);
+                    var h = new Vector2(Math.Abs(b.size.x * ls.x) / 2, Math.Abs(b.size.y * ls.y) / 2);
+                    float t0 = 0, t1 = best;
+                    if (!Slab(origin.x, d.x, c.x - h.x, c.x + h.x, ref t0, ref t1) || !Slab(origin.y, d.y, c.y - h.y, c.y + h.y, ref t0, ref t1)) continue;
+                    if (hit.collider == null || t0 < best) {
+                        best = t0;
+                        hit = new RaycastHit2D { collider = b, distance = t0 };
+                    }
+                }
+            }
+            return hit;
+        }
+        static bool Slab(float o, float d, float min, float max, ref float t0, ref float t1)
+        {
+            if (Math.Abs(d) < 1e-9f) return o >= min && o <= max;
+            float a = (min - o) / d, b = (max - o) / d;
+            if (a > b) { var x = a; a = b; b = x; }
+            t0 = Math.Max(t0, a);
+            t1 = Math.Min(t1, b);
+            return t0 <= t1;
+        }
+    }
+}
