@@ -47,12 +47,16 @@ public static class Program
                 Host.Run(0.1f);
                 break;
             case "quit":
-                return 0;
+                line = null;
+                break;
             default:
                 Console.WriteLine("commands: run N | key KEYCODE | click PATH | send PATH METHOD | quit");
                 break;
             }
+            if (line == null) break;
         }
+        // The player quits and takes the scripts' worker threads with it.
+        Environment.Exit(0);
         return 0;
     }
 }

@@ -5,6 +5,8 @@ namespace LuaInterface
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
+    using System.Reflection;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
     using MoonSharp.Interpreter;
@@ -180,7 +182,27 @@ namespace LuaInterface
         public IUserDataDescriptor HandleRegistration(IUserDataDescriptor newDescriptor, IUserDataDescriptor oldDescriptor)
         {
             IUserDataDescriptor d = auto.HandleRegistration(newDescriptor, oldDescriptor);
+            if (d != null && oldDescriptor == null) delegatesOf(d.Type);
             return d == null || d is SafeDescriptor ? d : new SafeDescriptor(d);
+        }
+
+        /// A Lua function handed to a parameter, field or property of a delegate type arrives as that delegate
+        /// (CodeGeneration.GetDelegate), as the binding's DelegateGenerator does.
+        static void delegatesOf(Type type)
+        {
+            var cc = Script.GlobalOptions.CustomConverters;
+            var types = new List<Type>();
+            foreach (var m in type.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)) {
+                if (m is MethodBase mb) types.AddRange(mb.GetParameters().Select(p => p.ParameterType));
+                else if (m is FieldInfo f) types.Add(f.FieldType);
+                else if (m is PropertyInfo pi) types.Add(pi.PropertyType);
+            }
+            foreach (var t in types) {
+                if (typeof(Delegate).IsAssignableFrom(t) && t != typeof(Delegate) && t != typeof(MulticastDelegate) && !t.ContainsGenericParameters
+                    && cc.GetScriptToClrCustomConversion(DataType.Function, t) == null) {
+                    cc.SetScriptToClrCustomConversion(DataType.Function, t, v => CodeGeneration.Instance.GetDelegate(t, new LuaFunction(v)));
+                }
+            }
         }
 
         public bool AllowTypeAutoRegistration(Type type)

@@ -100,7 +100,7 @@ public class UIToggle : MonoBehaviour {
 
     // A click switches the toggle; in a group it only switches it on.
     void OnClick() {
-        if (enabled) value = group != 0 ? true : !value;
+        if (enabled) value = group != 0 || !value;
     }
 }
 
@@ -155,6 +155,7 @@ public class UIPopupList : MonoBehaviour {
     }
 
     public void AddItem(string text, object data) {
+        while (itemData.Count < items.Count) itemData.Add(null);
         items.Add(text);
         itemData.Add(data);
     }

@@ -24,7 +24,7 @@ public class UIScrollView : MonoBehaviour {
     public bool isDragging { get { return mDragging; } }
     public bool canMoveHorizontally { get { return movement != Movement.Vertical; } }
 
-    void Awake() { Remember(); }
+    void Start() { Remember(); }
 
     void Remember() {
         if (!mHasStart) { mHasStart = true; mStartPos = transform.localPosition; }
@@ -40,7 +40,7 @@ public class UIScrollView : MonoBehaviour {
         MoveRelative(transform.InverseTransformPoint(absolute) - transform.InverseTransformPoint(Vector3.zero));
     }
 
-    // Back to where the content was when the view awoke.
+    // Back to where the content was when the view started.
     public void ResetPosition() {
         Remember();
         mMomentum = Vector3.zero;

@@ -64,7 +64,6 @@ namespace UnityEngine
             if (obj) Scene.ScheduleDestroy(obj, t);
         }
         public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
         public static void DestroyImmediate(Object obj)
         {
             if (obj) Scene.DestroyNow(obj);

@@ -76,7 +76,7 @@ namespace UnityEngine
                         var s = Vector3.Scale(b.size, b.transform.lossyScale);
                         var c = b.transform.position + Vector3.Scale(b.center, b.transform.lossyScale);
                         float top = c.y + Math.Abs(s.y) / 2, half = Math.Abs(s.x) / 2;
-                        if (from.y >= top && to.y < top && to.x >= c.x - half && to.x <= c.x + half) {
+                        if (from.y >= top - 1e-5f - 1e-4f * Math.Abs(s.y) && to.y < top && to.x >= c.x - half && to.x <= c.x + half) {
                             to.y = top;
                             rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z);
                         }
