@@ -1,0 +1,95 @@
+// Shared test helpers: a fresh engine and data folder per test, the files the game reads, the log, the server
+// stand-in, and the game-side scene (cameras, UIRoot, _gamemain) for tests that start past the launcher.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class GameTest : IDisposable
+{
+    protected readonly string data = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
+    protected readonly List<string> log = new List<string>();
+    StubServer server;
+
+    protected GameTest()
+    {
+        Host.Reset();
+        Directory.CreateDirectory(data);
+        Application.dataPath = data;
+        Application.persistentDataPath = Path.Combine(data, "save");
+        Application.logMessageReceived += (msg, stack, type) => log.Add(type + ": " + msg);
+    }
+
+    public virtual void Dispose()
+    {
+        Host.Reset();
+        if (server != null) server.Stop();
+        try { Directory.Delete(data, true); } catch (IOException) { }
+    }
+
+    /// <summary>Writes a file under dataPath (text or bytes) and returns its full path.</summary>
+    protected string Write(string path, object content)
+    {
+        var full = Path.Combine(data, path);
+        Directory.CreateDirectory(Path.GetDirectoryName(full));
+        if (content is byte[] bytes) File.WriteAllBytes(full, bytes);
+        else File.WriteAllText(full, (string)content);
+        return full;
+    }
+
+    /// <summary>A Resources asset: prefab text, Lua source (lua/NAME.bytes) or any file.</summary>
+    protected void Resource(string path, string text) { Write("Resources/" + path, text); }
+    protected void Prefab(string path, string text) { Resource(path + ".prefab", text); }
+    protected void Lua(string path, string code) { Resource("lua/" + path + ".bytes", code); }
+
+    protected bool Logged(string part) { return log.Any(l => l.Contains(part)); }
+
+    /// <summary>The server stand-in on a free port, answering from dataPath/server.</summary>
+    protected StubServer Server()
+    {
+        Directory.CreateDirectory(Path.Combine(data, "server"));
+        return server = StubServer.Start(0, Path.Combine(data, "server"));
+    }
+
+    /// <summary>A profile as profile.json holds it (ProfileFields) under id 1.</summary>
+    protected static string Profile(string url, string abVersion = "1", bool debug = true)
+    {
+        return "{ \"1\": " + ProfileFields(url, abVersion, debug) + " }";
+    }
+
+    protected static string ProfileFields(string url, string abVersion = "1", bool debug = true)
+    {
+        return "{ \"id\": 1, \"name\": \"Test\", \"agent\": \"test\", \"version\": \"1.0\", \"abVersion\": \"" + abVersion
+            + "\", \"accountURL\": \"" + url + "\", \"serverURL\": \"" + url + "\", \"patchURL\": \"" + url
+            + "\", \"ggPackageKey\": \"key\", \"ggPackageURL\": \"" + url + "client\", \"debug\": " + (debug ? "true" : "false") + " }";
+    }
+
+    /// <summary>
+    /// The game past the launcher: cameras, UIRoot and _gamemain as the scene holds them, with globals.lua as given;
+    /// runs frames until gameInit has run.
+    /// </summary>
+    protected GameMain StartGame(string globalsLua, string url = "http://127.0.0.1:9/")
+    {
+        Lua("script/globals.lua", globalsLua);
+        foreach (var cam in new[] { "UICamera", "StageCamera" }) {
+            var c = new GameObject(cam);
+            c.AddComponent<Camera>();
+            c.AddComponent<UICamera>();
+        }
+        var root = new GameObject("UIRoot");
+        root.AddComponent<UIRoot>();
+        root.AddComponent<UIScreenAdaptive>();
+        var gmObj = new GameObject("_gamemain");
+        gmObj.SetActive(false);
+        var gm = gmObj.AddComponent<GameMain>();
+        gm.profileAsset = new TextAsset(Profile(url));
+        gmObj.SetActive(true);
+        Assert.True(Host.RunUntil(() => gm.isInited(GameMain.INITFLAG_LOADAB), 10), "gameInit did not run");
+        return gm;
+    }
+}
