@@ -28,6 +28,7 @@ public static class Scene
         launcher.SetActive(false);
         var ui = launcher.AddComponent<abPatchUI>();
         var gm = gmObj.AddComponent<GameMain>();
+        gmObj.AddComponent<AudioSource>();      // the music source of GameMain's AudioManager
         gm.profileAsset = profile;
         gm.profileType = (GameMain.ProfileType)profileId;
         gm.useAssetBundle = useAssetBundle;
@@ -88,6 +89,7 @@ public static class Scene
                 var child = new GameObject(name);
                 if (go != null) {
                     child.transform.parent = go.transform;
+                    child.transform.localScale = Vector3.one;
                     child.layer = go.layer;
                 }
                 t = child.transform;

@@ -87,6 +87,7 @@ public abstract class GameTest : IDisposable
         var gmObj = new GameObject("_gamemain");
         gmObj.SetActive(false);
         var gm = gmObj.AddComponent<GameMain>();
+        gmObj.AddComponent<AudioSource>();
         gm.profileAsset = new TextAsset(Profile(url));
         gmObj.SetActive(true);
         Assert.True(Host.RunUntil(() => gm.isInited(GameMain.INITFLAG_LOADAB), 10), "gameInit did not run");

@@ -1,8 +1,10 @@
 // The start: the launcher's handshake and patch, its hand-over to GameMain, and its error path, driven as the
 // example drives them (Scene.Build, frames, messages sent to scene objects).
+using System.Collections;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using mitevex;
 using UnityEngine;
@@ -91,5 +93,202 @@ public class LauncherTests : GameTest
         } finally {
             server.Stop();
         }
+    }
+
+    /// <summary>The launcher built as the example builds it, against a live server answering the handshake.</summary>
+    abPatchUI Launch(string handshake, string globalsLua = "function gameInit() end", bool debug = true, bool ab = false)
+    {
+        server = Server();
+        Write("profile.json", Profile(server.Url, "1", debug));
+        Write("strings.json", Strings);
+        if (handshake != null) Write("server/Account/Handshake.json", handshake);
+        Lua("script/globals.lua", globalsLua);
+        return Scene.Build(data, 1, ab);
+    }
+
+    StubServer server;
+
+    static object Console(string field)
+    {
+        var console = Scene.Find("UIRoot/dev").GetComponent("GameConsole");
+        return console.GetType().BaseType.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(console);
+    }
+
+    static void Key(KeyCode key)
+    {
+        Input.PressKey(key);
+        Host.Frame();
+        Host.Frame();
+    }
+
+    [Fact]
+    public void NewClientVersionShowsTheExitDialog()
+    {
+        var ui = Launch("{ \"newClientVersion\": \"1.1\" }");
+        var exit = Scene.Find("UIRoot/launcher/pExitGame");
+        Assert.True(Host.RunUntil(() => exit.activeSelf, 10));
+        Host.Run(1);
+        Assert.False(ui.gm.gameObject.activeSelf);
+        ui.gameObject.SendMessage("onExit");
+        Assert.True(Logged("OpenURL: " + server.Url + "client"));
+    }
+
+    [Fact]
+    public void ClickOnTheStoryBackgroundSkipsItAndLetsTheLauncherClose()
+    {
+        var ui = Launch("{}");
+        var story = Scene.Find("UIRoot/launcher/_story");
+        Assert.True(Host.RunUntil(() => story.activeSelf, 10));
+        Host.Run(1);
+        Assert.True(ui.gm.isInited(GameMain.INITFLAG_LOADAB));
+        Assert.False(ui.gm.isInited(GameMain.INITFLAG_LOGO_STORY));
+        story.transform.Find("bg").gameObject.SendMessage("OnClick");
+        Host.Frame();
+        Assert.False(story.activeSelf);
+        Assert.True(ui.gm.isInited(GameMain.INITFLAG_LOGO_STORY));
+        Assert.True(Host.RunUntil(() => !ui.gameObject.activeSelf, 1));
+    }
+
+    [Fact]
+    public void DebugKeysPauseOpenTheGameMasterAndSetTheSpeed()
+    {
+        Prefab("wnd/lwGameMaster", ": UIPanel, mitevex.ucWnd");
+        Lua("wnd/lwGameMaster.lua", "lwGameMaster = {}\nfunction lwGameMaster.onCreate(w) gmOpened = (gmOpened or 0) + 1 end");
+        var ui = Launch("{}");
+        Assert.True(Host.RunUntil(() => ui.gm.isInited(GameMain.INITFLAG_LOADAB), 10));
+        Host.Frame();
+
+        Key(KeyCode.BackQuote);
+        Assert.Equal(0f, GameMain.gameSpeed);
+        Assert.False(GameMain.uiEnabled);
+        Key(KeyCode.BackQuote);
+        Assert.Equal(1f, GameMain.gameSpeed);
+        Assert.True(GameMain.uiEnabled);
+
+        Key(KeyCode.F1);
+        var gm = Scene.Find("UIRoot/lwGameMaster");
+        Assert.NotNull(gm);
+        Host.Frame();
+        Assert.Equal(1.0, LuaUnity.l["gmOpened"]);
+        Key(KeyCode.F1);
+        Assert.False(gm.activeSelf);
+        Key(KeyCode.F1);
+        Assert.True(gm.activeSelf);
+        Assert.Equal(1.0, LuaUnity.l["gmOpened"]);
+
+        foreach (var (key, speed) in new[] { (KeyCode.Alpha2, 2f), (KeyCode.Alpha3, 3f), (KeyCode.Alpha4, 4f), (KeyCode.Alpha9, 9f), (KeyCode.Alpha1, 1f) }) {
+            Key(key);
+            Assert.Equal(speed, GameMain.gameSpeed);
+        }
+    }
+
+    [Fact]
+    public void GameConsoleShowsTheLogAndPopsUpOnAnError()
+    {
+        var ui = Launch("{}", "function gameInit() end\nfunction gameUpdate() if broken then error('lua broke') end end");
+        Assert.True(Host.RunUntil(() => ui.gm.isInited(GameMain.INITFLAG_LOADAB), 10));
+        Debug.Log("hello console");
+        Host.Frame();
+        Assert.Contains(((IList)Console("logs")).Cast<object>(), l => (string)l.GetType().GetField("message").GetValue(l) == "hello console");
+        Assert.False((bool)Console("visible"));
+        Key(KeyCode.BackQuote);
+        Assert.True((bool)Console("visible"));
+        Key(KeyCode.BackQuote);
+        Assert.False((bool)Console("visible"));
+        LuaUnity.l["broken"] = true;
+        Host.Frame();
+        Host.Frame();
+        Assert.True((bool)Console("visible"));
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheDevToolsStayOnlyWithADebugProfile(bool debug)
+    {
+        var ui = Launch("{}", debug: debug);
+        var dev = Scene.Find("UIRoot/dev");
+        Assert.False(dev.activeSelf);
+        Assert.True(Host.RunUntil(() => ui.gm.isInited(GameMain.INITFLAG_LOADAB), 10));
+        Assert.Equal(debug, Scene.Find("UIRoot/dev") != null);
+        Assert.Equal(debug, dev != null && dev.activeSelf);
+    }
+
+    [Fact]
+    public void OnPlayerJumpJumpsAndLands()
+    {
+        var ui = Launch("{}");
+        var player = Scene.Find("UIRoot/launcher/pPlayer/lowsai/root").transform;
+        Host.Run(0.5f);
+        Assert.Equal(0f, player.localPosition.y);
+        ui.gameObject.SendMessage("onPlayerJump");
+        Host.Run(0.2f);
+        var y = player.localPosition.y;
+        Assert.InRange(y, 50f, 300f);
+        ui.gameObject.SendMessage("onPlayerJump");
+        Host.Frame();
+        Assert.True(player.localPosition.y < y + 30, "jumped again in the air");
+        Assert.True(Host.RunUntil(() => player.localPosition.y <= 0, 2), "did not land");
+        var x = player.localPosition.x;
+        Host.Run(0.5f);
+        Assert.Equal(0f, player.localPosition.y);
+        Assert.InRange(player.localPosition.x - x, 0f, 10f);
+    }
+
+    [Fact]
+    public void PushedLuaCodeRunsAfterGameInit()
+    {
+        var ui = Launch("{ \"pushLuaCode\": \"pushed = inited\" }", "function gameInit() inited = true end");
+        Assert.True(Host.RunUntil(() => ui.gm.isInited(GameMain.INITFLAG_LOADAB), 10));
+        Assert.Equal(true, LuaUnity.l["pushed"]);
+    }
+
+    [Theory]
+    [InlineData("{ \"profile\": P }", "")]
+    [InlineData("{ \"profile\": F }", "/android/abInfos.bytes /android/b.ab")]
+    [InlineData("no json", null)]
+    public void TheHandshakeAnswerDecidesWhetherToPatch(string answer, string gets)
+    {
+        abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
+        var b = Bundle("b.txt", "new");
+        Write("save/2ab/b.ab", Bundle("b.txt", "old"));
+        Infos("1", ("b.ab", Bundle("b.txt", "old"))).save(Path.Combine(data, "save/2ab/abInfos.bytes"));
+        Write("server/android/b.ab", b);
+        var ui = Launch(null, ab: true);
+        Infos("2", ("b.ab", b)).save(Path.Combine(data, "server/android/abInfos.bytes"));
+        var p = ProfileFields(server.Url, "1");
+        Write("server/Account/Handshake.json", answer.Replace("P", p).Replace("F", p.Replace(" }", ", \"forcePatch\": 0 }")));
+        var msgBox = Scene.Find("UIRoot/launcher/pMsgBox");
+        Host.Frame();
+        Assert.True(Host.RunUntil(() => ui.gm.gameObject.activeSelf || msgBox.activeSelf, 10));
+        Assert.Equal(gets != null, ui.gm.gameObject.activeSelf);
+        if (gets == null) Assert.Equal("parse handshake data failed.", msgBox.transform.Find("lblError").GetComponent<UILabel>().text);
+        else Assert.Equal(gets, string.Join(" ", server.Requests.Where(r => r.method == "GET").Select(r => r.path)));
+    }
+
+    [Fact]
+    public void AFailedDownloadShowsTheErrorAndReloadFetchesOnlyWhatIsMissing()
+    {
+        abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
+        var a = Bundle("a.txt", "a");
+        var b = Bundle("b.txt", "a longer bundle");
+        var ui = Launch(null, ab: true);
+        Write("server/Account/Handshake.json", "{ \"profile\": " + ProfileFields(server.Url, "2") + " }");
+        Write("server/android/a.ab", a);
+        Infos("2", ("a.ab", a), ("b.ab", b)).save(Path.Combine(data, "server/android/abInfos.bytes"));
+
+        var msgBox = Scene.Find("UIRoot/launcher/pMsgBox");
+        Host.Frame();
+        Assert.True(Host.RunUntil(() => msgBox.activeSelf, 20));
+        Assert.Equal("404 Not Found", msgBox.transform.Find("lblError").GetComponent<UILabel>().text);
+        Assert.Equal(4, server.Requests.Count(r => r.path == "/android/b.ab"));
+
+        Write("server/android/b.ab", b);
+        var before = server.Requests.Count;
+        ui.gameObject.SendMessage("onReload");
+        Assert.True(Host.RunUntil(() => ui.gm.gameObject.activeSelf, 10));
+        Assert.Equal(new[] { "/android/abInfos.bytes", "/android/b.ab" },
+            server.Requests.Skip(before).Where(r => r.method == "GET").Select(r => r.path));
+        Assert.Equal("v1.0.2", Scene.Find("UIRoot/launcher/_lblVersion").GetComponent<UILabel>().text);
     }
 }

@@ -37,6 +37,9 @@ namespace mitevex
             get { return panel.baseClipRegion.w; }
             set { panel.baseClipRegion = new Vector4(panel.baseClipRegion.x, panel.baseClipRegion.y, panel.baseClipRegion.z, value); }
         }
+        // The view's size is its clip region's (ucList lays the scroll bar out by w and h).
+        public override float w { get { return pw; } set { pw = value; } }
+        public override float h { get { return ph; } set { ph = value; } }
         public Vector4 baseClipRegion {
             get { return panel.baseClipRegion; }
             set { panel.baseClipRegion = value; }

@@ -6,6 +6,8 @@ namespace mitevex {
 	public class webview:MonoBehaviour {
 		//webview-------------------------------------
 		public UniWebView view;
+		UniWebView.WebViewShouldCloseDelegate mOnClose;
+		UniWebView.LoadCompleteDelegate mOnLoad;
 
 		void Start() {}
 		/// <summary>
@@ -34,9 +36,9 @@ namespace mitevex {
 				view = this.gameObject.AddComponent<UniWebView>();
 			}
 
-			view.OnWebViewShouldClose -= null;
+			view.OnWebViewShouldClose -= mOnClose;
 			// Only this view may close; it is cleared before the Lua close callback runs.
-			view.OnWebViewShouldClose += delegate(UniWebView webView) {
+			view.OnWebViewShouldClose += mOnClose = delegate(UniWebView webView) {
 				if (webView == view) {
 					view = null;
 					if (fnLuaOnClose != null) {
@@ -49,10 +51,10 @@ namespace mitevex {
 				}
 			};
 
-			view.OnLoadComplete -= null;
+			view.OnLoadComplete -= mOnLoad;
 			// Shown only after a successful load; failures with no error callback just log a
 			// warning.
-			view.OnLoadComplete += delegate(UniWebView webView, bool success, string errorMessage) {
+			view.OnLoadComplete += mOnLoad = delegate(UniWebView webView, bool success, string errorMessage) {
 				if (success) {
 					webView.Show();
 					if (fnLuaOnLoad != null) {

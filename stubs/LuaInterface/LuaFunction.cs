@@ -5,7 +5,9 @@ namespace LuaInterface
 {
     using System;
     using System.Collections;
+    using System.Collections.Generic;
     using System.Linq;
+    using System.Reflection;
     using MoonSharp.Interpreter;
 
     public abstract class LuaBase
@@ -17,12 +19,27 @@ namespace LuaInterface
             this.lua = lua;
         }
 
-        /// Runs f; a Lua error becomes a LuaScriptException.
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        static readonly FieldInfo sMain = typeof(Script).GetField("m_MainProcessor", Private);
+
+        static object field(object o, string name)
+        {
+            return o.GetType().GetField(name, Private).GetValue(o);
+        }
+
+        /// Runs f; a Lua error becomes a LuaScriptException. MoonSharp leaves a failed call's function and
+        /// arguments on the running processor's value stack, where a Lua caller (Lua -> C# -> Lua error caught in
+        /// C#) would read them as its own: the stack is cut back to its height before the call, as lua_pcall does.
         internal static DynValue run(Script script, Func<DynValue> f)
         {
+            object main = sMain.GetValue(script);
+            var co = (IList)field(main, "m_CoroutinesStack");
+            object stack = field(co.Count > 0 ? co[co.Count - 1] : main, "m_ValueStack");
+            int height = ((ICollection<DynValue>)stack).Count;
             try {
                 return f();
             } catch (InterpreterException e) {
+                stack.GetType().GetMethod("CropAtCount").Invoke(stack, new object[] { height });
                 throw new LuaScriptException(e, script);
             }
         }

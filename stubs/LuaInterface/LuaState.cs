@@ -187,14 +187,20 @@ namespace LuaInterface
         }
 
         /// A Lua function handed to a parameter, field or property of a delegate type arrives as that delegate
-        /// (CodeGeneration.GetDelegate), as the binding's DelegateGenerator does.
+        /// (CodeGeneration.GetDelegate), as the binding's DelegateGenerator does. Where an overload of the same
+        /// method takes an object at that place (e.g. ucBase.regUpdate), the binding calls that one: the function
+        /// then arrives as a LuaFunction, so the delegate there is not offered.
         static void delegatesOf(Type type)
         {
             var cc = Script.GlobalOptions.CustomConverters;
             var types = new List<Type>();
-            foreach (var m in type.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static)) {
-                if (m is MethodBase mb) types.AddRange(mb.GetParameters().Select(p => p.ParameterType));
-                else if (m is FieldInfo f) types.Add(f.FieldType);
+            var members = type.GetMembers(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+            foreach (var m in members) {
+                if (m is MethodBase mb) {
+                    var ps = mb.GetParameters();
+                    types.AddRange(ps.Where(p => !members.OfType<MethodBase>().Any(o => o.Name == mb.Name && o.GetParameters().Length == ps.Length
+                        && o.GetParameters()[p.Position].ParameterType == typeof(object))).Select(p => p.ParameterType));
+                } else if (m is FieldInfo f) types.Add(f.FieldType);
                 else if (m is PropertyInfo pi) types.Add(pi.PropertyType);
             }
             foreach (var t in types) {

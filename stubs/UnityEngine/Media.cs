@@ -160,13 +160,19 @@ namespace UnityEngine
     public class GUIStyle { }
     public sealed class GUILayoutOption { }
 
-    // immediate-mode GUI: nothing is drawn and nothing is clicked
+    // immediate-mode GUI: nothing is drawn; a button is clicked by a mouse-0 release inside it (GUI y runs down)
     public static class GUI
     {
         public delegate void WindowFunction(int id);
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static Color contentColor { get; set; } = Color.white;
-        public static bool Button(Rect position, string text) { return false; }
+        public static bool Button(Rect position, string text)
+        {
+            Vector3 m = Input.mousePosition;
+            float y = Screen.height - m.y;
+            return Input.GetMouseButtonUp(0) && m.x >= position.x && m.x < position.x + position.width
+                && y >= position.y && y < position.y + position.height;
+        }
         public static void DragWindow(Rect position) { }
     }
 

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (the Unity engine): plain physics — colliders keep their values; a Rigidbody moves by its
-// velocity and gravity each frame and comes to rest on top of a solid BoxCollider it falls onto; Physics2D.Raycast
-// tests the BoxCollider2D boxes of the layers asked for.
+// velocity and gravity each frame and comes to rest on top of a solid BoxCollider it falls onto (its friction slows
+// the sliding); Physics2D.Raycast tests the BoxCollider2D boxes of the layers asked for.
 using System;
 using System.Collections.Generic;
 
@@ -78,7 +78,9 @@ namespace UnityEngine
                         float top = c.y + Math.Abs(s.y) / 2, half = Math.Abs(s.x) / 2;
                         if (from.y >= top - 1e-5f - 1e-4f * Math.Abs(s.y) && to.y < top && to.x >= c.x - half && to.x <= c.x + half) {
                             to.y = top;
-                            rb.velocity = new Vector3(rb.velocity.x, 0, rb.velocity.z);
+                            // the box's friction (Unity's default material, 0.6) slows the sliding body
+                            var h = new Vector3(rb.velocity.x, 0, rb.velocity.z);
+                            rb.velocity = Vector3.MoveTowards(h, Vector3.zero, 0.6f * -gravity.y * dt);
                         }
                     }
                 }
