@@ -10,7 +10,7 @@ using Xunit;
 public class BattleTests : GameTest
 {
     const string CharPrefab = ": gcChar, CharCtrl explodeEffectID=7 explode2EffectID=8, Animator clips=wait:1;attack:0.5;cast:0.4, "
-        + "BoxCollider2D size=64,100\nshadow: Renderer";
+        + "BoxCollider2D size=64,100, Renderer\nshadow: Renderer";
     int runs;
 
     /// <summary>Starts the game with G = GameMain, V = Vector3, add(s) to the Lua log and mk(x, align[, name]) making a char.</summary>
@@ -23,7 +23,7 @@ public class BattleTests : GameTest
         Prefab("eff/e0008", ": Renderer");
         StartGame("G = luanet.import_type('GameMain')\nV = luanet.import_type('UnityEngine.Vector3')\nlog = {}\n"
             + "function add(s) log[#log + 1] = tostring(s) end\n"
-            + "function mk(x, al, name, id) local c = G.createChar(id or 1, V.__new(x, 0, 0)) c.align = al c.name = name or 'c' return c end\n"
+            + "function mk(x, al, name) local c = G.createChar(1, V.__new(x, 0, 0)) c.align = al c.name = name or 'c' return c end\n"
             + "function gameInit() end");
     }
 
@@ -60,9 +60,9 @@ public class BattleTests : GameTest
         Assert.Equal(new Vector3(100, 3, 300), c.transform.localPosition);
         Assert.Same(GameMain.spawnParent.transform, c.transform.parent);
         Assert.Equal(new Vector2(64, 300), c.GetComponent<BoxCollider2D>().size);
-        Assert.Equal(new Vector3(64, 100, 0), (Vector3)c.size);
+        Assert.Equal(new Vector3(64, 100, 0), c.size);
         Assert.Equal(950, c.transform.Find("shadow").renderer.sortingOrder);
-        Assert.Equal(1000, c.plane);
+        Assert.Equal(1000, c.renderer.sortingOrder);
         Assert.Equal(GameMain.OBJCLASS_CHAR_HERO, Get<gcHero>("h").objClass);
         Assert.Same(c.transform, Get<gcHero>("h2").transform.parent);
         Assert.Equal(GameMain.OBJCLASS_CHAR_CASTLE, Get<gcChar>("k").objClass);
@@ -90,6 +90,10 @@ public class BattleTests : GameTest
             + "c:reg(7, function(owner, from, args) add(owner.name .. ' ' .. from.name .. ' ' .. args[0] .. args.Length) end)\n"
             + "c:reg(7, function(owner) add('second') end)\nc:trigger(7, e, 'x', 2)\ne.triggerOwner = c\ne:trigger(7, c, 'y')");
         Assert.Equal(new[] { "c e x2", "second", "e c y1", "second" }, LuaLog());
+        Assert.Contains("boom", Assert.Throws<LuaScriptException>(() => Run("c:reg(8, function() error('boom') end) c:trigger(8, nil)")).Message);
+        Run("c.speed = 100 c:reg(2, function() error('bang') end) c:moveTo(10, 0)");
+        Host.Run(0.2f);
+        Assert.True(Logged("bang"));
     }
 
     /// <summary>Stage s001 under UIRoot with castles h (-1200) and f (1200, facing -x); chars spawn under its spawn.</summary>
@@ -163,14 +167,15 @@ public class BattleTests : GameTest
         Run("c = mk(0, 1, 'c') e = mk(200, 2, 'e') e.flip = true b = mk(-200, 2, 'b') n = mk(100, 0, 'n')\n"
             + "function seen(o, d) local t = o:raycastEnemy(d) return t and t.name or '-' end");
         Assert.Equal("e - c - c -", (string)Run("return table.concat({seen(c, 300), seen(c, 150), seen(e, 300), seen(e, 100), seen(b, 300), seen(n, 300)}, ' ')"));
-        Run("c.flip = true c.atkDistance = 300 c:reg(4, function(o, t) add(t.name) end) c.enableUpdate = false");
+        Run("w = G.createCollider(V.__new(-100, 0, 0)) w.align = 2 w.name = 'w'\n"
+            + "c.flip = true c.atkDistance = 300 c:reg(4, function(o, t) add(t.name) end) c.enableUpdate = false");
         Host.Run(0.3f);
         Run("c.enableUpdate = true c:incNoDetect()");
         Host.Run(0.3f);
         Assert.Empty(LuaLog());
         Run("c:decNoDetect()");
         Host.Run(0.15f);
-        Assert.Equal(new[] { "b" }, LuaLog().Distinct());
+        Assert.Equal(new[] { "w" }, LuaLog().Distinct());
         Assert.Throws<LuaScriptException>(() => Run("c:decNoDetect()"));
     }
 
@@ -227,13 +232,13 @@ public class BattleTests : GameTest
         Assert.Equal(0, GameMain.getCharNum(3, GameMain.OBJCLASSMASK_CHAR, 2));
     }
 
-    /// <summary>Attacker c (home, 0) and e1 (100), e2 (150), e3 (400) (foe) and ally f (120), each logging eBeAttack.</summary>
+    /// <summary>Attacker c (home, 0) and e2 (150), e1 (100), e3 (400) (foe) and ally f (120), each logging eBeAttack.</summary>
     gcChar Fight(int hitNum = 2)
     {
         Battle();
         return (gcChar)Run("c = mk(0, 1, 'c') c.atkDistance = 300 c.atkRange = 200 c.hitNum = " + hitNum + "\n"
             + "c:reg(4, function(o, t) if not seen then seen = true add('detect ' .. t.name) end end)\n"
-            + "e1 = mk(100, 2, 'e1') e2 = mk(150, 2, 'e2') e3 = mk(400, 2, 'e3') f = mk(120, 1, 'f')\n"
+            + "e2 = mk(150, 2, 'e2') e1 = mk(100, 2, 'e1') e3 = mk(400, 2, 'e3') f = mk(120, 1, 'f')\n"
             + "for i, o in ipairs({e1, e2, e3, f}) do\n"
             + "o:reg(5, function(o, from) add(o.name .. ' hit by ' .. from.name) end) end return c");
     }
