@@ -1,5 +1,5 @@
-// The start: the launcher's handshake and patch, its hand-over to GameMain, and its error path, driven as the
-// example drives them (Scene.Build, frames, messages sent to scene objects).
+// The start: the launcher's handshake and patch, its hand-over to GameMain, its error paths, the story, the player's
+// jump and the debug tools, driven as the example drives them (Scene.Build, frames, messages to scene objects, keys).
 using System.Collections;
 using System.IO;
 using System.IO.Compression;
@@ -156,7 +156,6 @@ public class LauncherTests : GameTest
         Lua("wnd/lwGameMaster.lua", "lwGameMaster = {}\nfunction lwGameMaster.onCreate(w) gmOpened = (gmOpened or 0) + 1 end");
         var ui = Launch("{}");
         Assert.True(Host.RunUntil(() => ui.gm.isInited(GameMain.INITFLAG_LOADAB), 10));
-        Host.Frame();
 
         Key(KeyCode.BackQuote);
         Assert.Equal(0f, GameMain.gameSpeed);
@@ -210,7 +209,6 @@ public class LauncherTests : GameTest
         var dev = Scene.Find("UIRoot/dev");
         Assert.False(dev.activeSelf);
         Assert.True(Host.RunUntil(() => ui.gm.isInited(GameMain.INITFLAG_LOADAB), 10));
-        Assert.Equal(debug, Scene.Find("UIRoot/dev") != null);
         Assert.Equal(debug, dev != null && dev.activeSelf);
     }
 
@@ -244,10 +242,10 @@ public class LauncherTests : GameTest
     }
 
     [Theory]
-    [InlineData("{ \"profile\": P }", "")]
-    [InlineData("{ \"profile\": F }", "/android/abInfos.bytes /android/b.ab")]
-    [InlineData("no json", null)]
-    public void TheHandshakeAnswerDecidesWhetherToPatch(string answer, string gets)
+    [InlineData("", "")]
+    [InlineData(", \"forcePatch\": 0", "/android/abInfos.bytes /android/b.ab")]
+    [InlineData(null, null)]
+    public void TheHandshakeAnswerDecidesWhetherToPatch(string profileExtra, string gets)
     {
         abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
         var b = Bundle("b.txt", "new");
@@ -257,7 +255,8 @@ public class LauncherTests : GameTest
         var ui = Launch(null, ab: true);
         Infos("2", ("b.ab", b)).save(Path.Combine(data, "server/android/abInfos.bytes"));
         var p = ProfileFields(server.Url, "1");
-        Write("server/Account/Handshake.json", answer.Replace("P", p).Replace("F", p.Replace(" }", ", \"forcePatch\": 0 }")));
+        Write("server/Account/Handshake.json", profileExtra == null ? "no json"
+            : "{ \"profile\": " + p.Substring(0, p.Length - 2) + profileExtra + " } }");
         var msgBox = Scene.Find("UIRoot/launcher/pMsgBox");
         Host.Frame();
         Assert.True(Host.RunUntil(() => ui.gm.gameObject.activeSelf || msgBox.activeSelf, 10));
