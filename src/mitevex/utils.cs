@@ -109,14 +109,7 @@ namespace mitevex
         /// A new empty GameObject under parent, at its origin, on its layer.
         public static GameObject addChild(GameObject parent)
         {
-            GameObject go = new GameObject();
-            Transform t = go.transform;
-            t.parent = parent.transform;
-            t.localPosition = Vector3.zero;
-            t.localRotation = Quaternion.identity;
-            t.localScale = Vector3.one;
-            go.layer = parent.layer;
-            return go;
+            return NGUITools.AddChild(parent);
         }
 
         public static void setLayerAll(Transform t, int layer)
