@@ -83,18 +83,12 @@ public static class Scene
     static GameObject Add(GameObject parent, string path, params Type[] components)
     {
         var go = parent;
-        foreach (var name in path.Split('/')) {
-            var t = go != null ? go.transform.Find(name) : null;
-            if (t == null) {
-                var child = new GameObject(name);
-                if (go != null) {
-                    child.transform.parent = go.transform;
-                    child.transform.localScale = Vector3.one;
-                    child.layer = go.layer;
-                }
-                t = child.transform;
+        if (go == null) {
+            go = new GameObject(path);
+        } else {
+            foreach (var name in path.Split('/')) {
+                go = mitevex.utils.tryChild(go.transform, name).gameObject;
             }
-            go = t.gameObject;
         }
         foreach (var type in components) {
             go.AddComponent(type);

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -13,18 +12,6 @@ using Xunit;
 public class DataTests : GameTest
 {
     const string Globals = "function gameInit() end\nfunction gameUpdate() end";
-
-    /// <summary>A bundle as savePath holds it: a zip of the entries, encoded with the game's key.</summary>
-    static byte[] Bundle(params (string name, string text)[] entries)
-    {
-        var ms = new MemoryStream();
-        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
-            foreach (var e in entries) {
-                using (var w = new StreamWriter(zip.CreateEntry(e.name).Open())) w.Write(e.text);
-            }
-        }
-        return abLoader.encode(ms.ToArray());
-    }
 
     static abInfoManager Infos(string version, params (string file, uint crc, long size)[] files)
     {

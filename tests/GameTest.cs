@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -48,6 +49,27 @@ public abstract class GameTest : IDisposable
     protected void Lua(string path, string code) { Resource("lua/" + path + ".bytes", code); }
 
     protected bool Logged(string part) { return log.Any(l => l.Contains(part)); }
+
+    /// <summary>A bundle as the patch server and savePath hold it: a zip of the entries, encoded with the game's key.</summary>
+    protected static byte[] Bundle(params (string name, string text)[] entries)
+    {
+        var ms = new MemoryStream();
+        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
+            foreach (var e in entries) {
+                using (var w = new StreamWriter(zip.CreateEntry(e.name).Open())) w.Write(e.text);
+            }
+        }
+        return abLoader.encode(ms.ToArray());
+    }
+
+    /// <summary>The head of a PNG file of the given size (what a Texture2D reads its size from).</summary>
+    protected static byte[] Png(byte w, byte h)
+    {
+        var png = new byte[24];
+        new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }.CopyTo(png, 0);
+        (png[19], png[23]) = (w, h);
+        return png;
+    }
 
     /// <summary>The server stand-in on a free port, answering from dataPath/server.</summary>
     protected StubServer Server()

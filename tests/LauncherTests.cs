@@ -2,7 +2,6 @@
 // jump and the debug tools, driven as the example drives them (Scene.Build, frames, messages to scene objects, keys).
 using System.Collections;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -13,16 +12,6 @@ using Xunit;
 public class LauncherTests : GameTest
 {
     const string Strings = "{ \"9901\": { \"string\": \"Tips\" }, \"9902\": { \"string\": \"Loading...\" } }";
-
-    /// <summary>A bundle as the patch server holds it: a zip of the entries, encoded with the game's key.</summary>
-    static byte[] Bundle(string name, string text)
-    {
-        var ms = new MemoryStream();
-        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
-            using (var w = new StreamWriter(zip.CreateEntry(name).Open())) w.Write(text);
-        }
-        return abLoader.encode(ms.ToArray());
-    }
 
     static abInfoManager Infos(string version, params (string file, byte[] bytes)[] files)
     {
@@ -41,10 +30,10 @@ public class LauncherTests : GameTest
         Write("strings.json", Strings);
         Write("server/Account/Handshake.json", "{ \"profile\": " + ProfileFields(server.Url, "2") + " }");
         abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
-        var core = Bundle("core.txt", "core");
-        var oldScript = Bundle("globals.lua.bytes", "function gameInit() end");
-        var script = Bundle("globals.lua.bytes",
-            "frames = 0\nfunction gameInit() print('gameInit ran') end\nfunction gameUpdate(dt) frames = frames + 1 end");
+        var core = Bundle(("core.txt", "core"));
+        var oldScript = Bundle(("globals.lua.bytes", "function gameInit() end"));
+        var script = Bundle(("globals.lua.bytes",
+            "frames = 0\nfunction gameInit() print('gameInit ran') end\nfunction gameUpdate(dt) frames = frames + 1 end"));
         Write("save/2ab/0/core.ab", core);
         Write("save/2ab/lua/script.ab", oldScript);
         Infos("1", ("0/core.ab", core), ("lua/script.ab", oldScript)).save(Path.Combine(data, "save/2ab/abInfos.bytes"));
@@ -248,9 +237,9 @@ public class LauncherTests : GameTest
     public void TheHandshakeAnswerDecidesWhetherToPatch(string profileExtra, string gets)
     {
         abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
-        var b = Bundle("b.txt", "new");
-        Write("save/2ab/b.ab", Bundle("b.txt", "old"));
-        Infos("1", ("b.ab", Bundle("b.txt", "old"))).save(Path.Combine(data, "save/2ab/abInfos.bytes"));
+        var b = Bundle(("b.txt", "new"));
+        Write("save/2ab/b.ab", Bundle(("b.txt", "old")));
+        Infos("1", ("b.ab", Bundle(("b.txt", "old")))).save(Path.Combine(data, "save/2ab/abInfos.bytes"));
         Write("server/android/b.ab", b);
         var ui = Launch(null, ab: true);
         Infos("2", ("b.ab", b)).save(Path.Combine(data, "server/android/abInfos.bytes"));
@@ -269,8 +258,8 @@ public class LauncherTests : GameTest
     public void AFailedDownloadShowsTheErrorAndReloadFetchesOnlyWhatIsMissing()
     {
         abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
-        var a = Bundle("a.txt", "a");
-        var b = Bundle("b.txt", "a longer bundle");
+        var a = Bundle(("a.txt", "a"));
+        var b = Bundle(("b.txt", "a longer bundle"));
         var ui = Launch(null, ab: true);
         Write("server/Account/Handshake.json", "{ \"profile\": " + ProfileFields(server.Url, "2") + " }");
         Write("server/android/a.ab", a);

@@ -1,7 +1,6 @@
 // The test scenes and small scene scripts, each on a GameObject as its scene holds it, run frame by frame; methods the
 // editor or a developer calls (context menu, switched-in tests) are called as they would be.
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using LuaInterface;
 using mitevex;
@@ -113,11 +112,7 @@ public class SceneTests : GameTest
         Host.Frame();
         Assert.True(Logged("Error: can't run without UNITY EIDOTR!"));
 
-        var ms = new MemoryStream();
-        using (var zip = new ZipArchive(ms, ZipArchiveMode.Create, true)) {
-            using (var w = new StreamWriter(zip.CreateEntry("panel.prefab").Open())) w.Write(": UISprite\nlbl: UILabel text=hi");
-        }
-        Write("save/2ab/ui/panel.ab", abLoader.encode(ms.ToArray()));
+        Write("save/2ab/ui/panel.ab", Bundle(("panel.prefab", ": UISprite\nlbl: UILabel text=hi")));
         var go = testAB.instaceAbFile("ui/panel.ab");
         Assert.Same(ui.transform, go.transform.parent);
         Assert.Equal(("panel", 5, "hi"), (go.name, go.layer, go.transform.Find("lbl").GetComponent<UILabel>().text));
@@ -197,10 +192,7 @@ public class SceneTests : GameTest
     [Fact]
     public void PicShowsTheStreamedPicture()
     {
-        var png = new byte[24];
-        new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }.CopyTo(png, 0);
-        (png[19], png[23]) = (64, 32);
-        Write("Resources/" + utils.streamPath + "/mm.png", png);
+        Write("Resources/" + utils.streamPath + "/mm.png", Png(64, 32));
         var tex = Add<UITexture>("pic");
         tex.gameObject.AddComponent<pic>();
         Host.Frame();

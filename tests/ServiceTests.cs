@@ -82,7 +82,7 @@ public class ServiceTests : GameTest
         var skus = (List<GoogleSkuInfo>)Got()[1]["c"];
         Assert.Null(Got()[1]["a"]);
         Assert.Empty((List<GooglePurchase>)Got()[1]["b"]);
-        Assert.Equal(new[] { "$10.00", "$1.00" }, skus.Select(s => s.price));
+        Assert.Equal(new[] { "gem.shop10", "gem.pack" }, skus.Select(s => s.productId));
 
         Do("billing.purchase('gem.shop10', 'p1', cb)");
         Host.Frame();

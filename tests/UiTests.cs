@@ -186,11 +186,7 @@ public class UiTests : UiTest
     [Fact]
     public void TextureLoadsByNameThroughTheGame()
     {
-        var png = new byte[24];
-        new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }.CopyTo(png, 0);
-        png[19] = 64;
-        png[23] = 32;
-        Write("Resources/0/texture/bg.png", png);
+        Write("Resources/0/texture/bg.png", Png(64, 32));
         var c = Ui<ucTexture>(": UITexture, mitevex.ucTexture\nLabel: UILabel", "c.tex = 'bg'\nc.text = 'hi'\nadd(c.tex .. ' ' .. c.tw .. 'x' .. c.th)");
         Assert.Equal(new[] { "bg 64x32" }, LuaLog());
         c.tex = "none";

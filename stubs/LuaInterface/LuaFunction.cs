@@ -21,11 +21,9 @@ namespace LuaInterface
 
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
         static readonly FieldInfo sMain = typeof(Script).GetField("m_MainProcessor", Private);
-
-        static object field(object o, string name)
-        {
-            return o.GetType().GetField(name, Private).GetValue(o);
-        }
+        static readonly FieldInfo sCoroutines = sMain.FieldType.GetField("m_CoroutinesStack", Private);
+        static readonly FieldInfo sValueStack = sMain.FieldType.GetField("m_ValueStack", Private);
+        static readonly MethodInfo sCrop = sValueStack.FieldType.GetMethod("CropAtCount");
 
         /// Runs f; a Lua error becomes a LuaScriptException. MoonSharp leaves a failed call's function and
         /// arguments on the running processor's value stack, where a Lua caller (Lua -> C# -> Lua error caught in
@@ -33,13 +31,13 @@ namespace LuaInterface
         internal static DynValue run(Script script, Func<DynValue> f)
         {
             object main = sMain.GetValue(script);
-            var co = (IList)field(main, "m_CoroutinesStack");
-            object stack = field(co.Count > 0 ? co[co.Count - 1] : main, "m_ValueStack");
+            var co = (IList)sCoroutines.GetValue(main);
+            object stack = sValueStack.GetValue(co.Count > 0 ? co[co.Count - 1] : main);
             int height = ((ICollection<DynValue>)stack).Count;
             try {
                 return f();
             } catch (InterpreterException e) {
-                stack.GetType().GetMethod("CropAtCount").Invoke(stack, new object[] { height });
+                sCrop.Invoke(stack, new object[] { height });
                 throw new LuaScriptException(e, script);
             }
         }

@@ -126,11 +126,8 @@ public class SpringPanel : MonoBehaviour {
     }
 }
 
-// Lays out its active children in cells: left to right (or top to bottom), maxPerLine to a line.
+// Lays out its active children in cells: left to right, maxPerLine to a line.
 public class UIGrid : MonoBehaviour {
-    public enum Arrangement { Horizontal, Vertical }
-
-    public Arrangement arrangement = Arrangement.Horizontal;
     public int maxPerLine;
     public float cellWidth = 200f;
     public float cellHeight = 200f;
@@ -169,7 +166,6 @@ public class UIGrid : MonoBehaviour {
         for (int i = 0; i < list.Count; i++) {
             int line = maxPerLine > 0 ? i / maxPerLine : 0;
             int cell = maxPerLine > 0 ? i % maxPerLine : i;
-            if (arrangement == Arrangement.Vertical) { int c = cell; cell = line; line = c; }
             list[i].localPosition = new Vector3(cellWidth * cell, -cellHeight * line, list[i].localPosition.z);
         }
     }

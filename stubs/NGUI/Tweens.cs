@@ -16,8 +16,7 @@ public abstract class UITweener : MonoBehaviour {
     protected void Update() {
         mFactor += (duration > 0f ? Time.deltaTime / duration : 1f) * mDir;
         if (style == Style.Loop) {
-            if (mFactor > 1f) mFactor -= (float)Math.Floor(mFactor);
-            else if (mFactor < 0f) mFactor -= (float)Math.Floor(mFactor);
+            if (mFactor > 1f || mFactor < 0f) mFactor -= (float)Math.Floor(mFactor);
         } else if (style == Style.PingPong) {
             if (mFactor > 1f) { mFactor = 2f - mFactor; mDir = -mDir; }
             else if (mFactor < 0f) { mFactor = -mFactor; mDir = -mDir; }
@@ -98,8 +97,6 @@ public class TypewriterEffect : MonoBehaviour {
     string mShown;
     float mTime;
     bool mActive;
-
-    public bool isActive { get { return mActive; } }
 
     void OnEnable() { ResetToBeginning(); }
 

@@ -21,11 +21,7 @@ public class GooglePurchase {
 }
 
 public class GoogleSkuInfo {
-    public string productId, type, title, price, description;
-
-    public override string ToString() {
-        return "<GoogleSkuInfo> productId: " + productId + ", title: " + title + ", price: " + price;
-    }
+    public string productId, title, price;
 }
 
 public class GoogleIABManager : MonoBehaviour {
@@ -115,8 +111,7 @@ public static class GoogleIAB {
             }
             // title: the id's last part ("shop10"); price: its number, in dollars ("$10.00"), else "$1.00".
             string name = sku.Substring(sku.LastIndexOf('.') + 1), n = Regex.Match(name, @"\d+").Value;
-            infos.Add(new GoogleSkuInfo { productId = sku, type = "inapp", title = name, price = "$" + (n.Length > 0 ? n : "1") + ".00",
-                description = sku });
+            infos.Add(new GoogleSkuInfo { productId = sku, title = name, price = "$" + (n.Length > 0 ? n : "1") + ".00" });
         }
         GoogleIABManager.queried(purchases, infos);
     }

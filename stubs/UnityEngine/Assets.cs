@@ -150,29 +150,28 @@ namespace UnityEngine
 
         static string Stem(string entry) { var i = entry.LastIndexOf('.'); return i > entry.LastIndexOf('/') ? entry.Substring(0, i) : entry; }
 
-        public Object mainAsset { get { return mEntries.Count > 0 ? LoadEntry(mEntries[0].Key, null) : null; } }
+        public Object mainAsset { get { return mEntries.Count > 0 ? LoadEntry(mEntries[0], null) : null; } }
 
         public Object Load(string name, Type type)
         {
             foreach (var e in mEntries) {
                 var stem = Stem(e.Key);
                 if (stem != name && stem.Substring(stem.LastIndexOf('/') + 1) != name) continue;
-                var o = LoadEntry(e.Key, type);
+                var o = LoadEntry(e, type);
                 if (o != null) return o;
             }
             return null;
         }
         public Object[] LoadAll()
         {
-            return mEntries.Select(e => LoadEntry(e.Key, null)).Where(o => o != null).ToArray();
+            return mEntries.Select(e => LoadEntry(e, null)).Where(o => o != null).ToArray();
         }
-        Object LoadEntry(string entry, Type type)
+        Object LoadEntry(KeyValuePair<string, byte[]> entry, Type type)
         {
-            var key = entry + "|" + Assets.Effective(entry, type).FullName;
+            var key = entry.Key + "|" + Assets.Effective(entry.Key, type).FullName;
             Object o;
             if (mLoaded.TryGetValue(key, out o) && o) return o;
-            var bytes = mEntries.First(e => e.Key == entry).Value;
-            o = Assets.Make(Path.GetFileName(entry), () => bytes, type, (n, t) => Load(n, t));
+            o = Assets.Make(Path.GetFileName(entry.Key), () => entry.Value, type, (n, t) => Load(n, t));
             if (o != null) mLoaded[key] = o;
             return o;
         }
@@ -223,7 +222,7 @@ namespace UnityEngine
                             var t = Scene.FindType(tn);
                             if (t == null) { Debug.LogWarning("prefab " + name + ": unknown component type " + tn); cur = null; continue; }
                             cur = go.GetComponent(t);
-                            if (cur == null || cur.GetType() != t) cur = AddRaw(go, t);
+                            if (cur == null || cur.GetType() != t) cur = t.IsAbstract ? null : go.AddComponent(t);
                         }
                     }
                 }
@@ -242,19 +241,6 @@ namespace UnityEngine
             return objs[path] = go;
         }
 
-        static Component AddRaw(GameObject go, Type t)
-        {
-            if (t.IsAbstract) return null;
-            foreach (RequireComponent rc in t.GetCustomAttributes(typeof(RequireComponent), true)) {
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 }) {
-                    if (req != null && !req.IsAbstract && go.GetComponent(req) == null) AddRaw(go, req);
-                }
-            }
-            var c = (Component)Activator.CreateInstance(t, true);
-            go.Attach(c);
-            return c;
-        }
-
         static IEnumerable<string> Tokens(string s)
         {
             var sb = new StringBuilder();
@@ -264,8 +250,7 @@ namespace UnityEngine
                 if (!quoted && char.IsWhiteSpace(c)) {
                     if (sb.Length > 0) {
                         var tok = sb.ToString();
-                        if (tok.Contains('=') && tok.EndsWith(",") && !tok.EndsWith("\",")) tok = tok.Substring(0, tok.Length - 1);
-                        else if (tok.EndsWith("\",")) tok = tok.Substring(0, tok.Length - 1);
+                        if (tok.EndsWith(",") && (tok.Contains('=') || tok.EndsWith("\","))) tok = tok.Substring(0, tok.Length - 1);
                         yield return tok;
                     }
                     sb.Clear();

@@ -72,7 +72,7 @@ namespace UnityEngine
                 var to = from + rb.velocity * dt;
                 if (rb.velocity.y < 0) {
                     foreach (var b in boxes) {
-                        if (b.gameObject == rb.gameObject || b.transform.IsChildOf(t)) continue;
+                        if (b.transform.IsChildOf(t)) continue;
                         var s = Vector3.Scale(b.size, b.transform.lossyScale);
                         var c = b.transform.position + Vector3.Scale(b.center, b.transform.lossyScale);
                         float top = c.y + Math.Abs(s.y) / 2, half = Math.Abs(s.x) / 2;

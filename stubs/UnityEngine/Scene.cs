@@ -137,25 +137,23 @@ namespace UnityEngine
                 var mb = c as MonoBehaviour;
                 if (!mb) continue;
                 StopCoroutines(mb, null);
-                if (mb.mOn) {
-                    mb.mOn = false;
-                    Call(mb, Of(mb.GetType()).OnDisable);
-                }
+                Disable(mb);
             }
             foreach (var ch in go.transform.mChildren.ToArray()) {
                 if (ch.gameObject.mActiveSelf) Deactivate(ch.gameObject);
             }
         }
+        static void Disable(MonoBehaviour mb)
+        {
+            if (!mb.mOn) return;
+            mb.mOn = false;
+            Call(mb, Of(mb.GetType()).OnDisable);
+        }
         internal static void EnabledChanged(MonoBehaviour mb)
         {
             var go = mb.gameObject;
             if (!go.mInScene || !go.activeInHierarchy) return;
-            if (mb.enabled) {
-                Awaken(mb);
-            } else if (mb.mOn) {
-                mb.mOn = false;
-                Call(mb, Of(mb.GetType()).OnDisable);
-            }
+            if (mb.enabled) Awaken(mb); else Disable(mb);
         }
 
         // ---- destroying
@@ -180,10 +178,7 @@ namespace UnityEngine
                 var mb = c as MonoBehaviour;
                 if (mb != null && c.gameObject.mInScene) {
                     StopCoroutines(mb, null);
-                    if (mb.mOn) {
-                        mb.mOn = false;
-                        Call(mb, Of(mb.GetType()).OnDisable);
-                    }
+                    Disable(mb);
                     if (mb.mAwoken) Call(mb, Of(mb.GetType()).OnDestroy);
                 }
                 c.gameObject.mComponents.Remove(c);

@@ -59,8 +59,9 @@ namespace UnityEngine
         }
         static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
-        public Transform parent { get { return mParent; } set { SetParent(value, true); } }
-        void SetParent(Transform p, bool worldPositionStays)
+        public Transform parent { get { return mParent; } set { SetParent(value); } }
+        // keeps the world position, rotation and scale
+        void SetParent(Transform p)
         {
             if (p == mParent) return;
             if (p != null && p.IsChildOf(this)) {
@@ -69,16 +70,12 @@ namespace UnityEngine
             }
             var go = gameObject;
             bool was = go.activeInHierarchy;
-            if (worldPositionStays) {
-                var wp = position; var wr = rotation; var ws = lossyScale;
-                AttachTo(p);
-                position = wp;
-                rotation = wr;
-                var ps = p == null ? Vector3.one : p.lossyScale;
-                mLocalScale = new Vector3(ps.x == 0 ? mLocalScale.x : ws.x / ps.x, ps.y == 0 ? mLocalScale.y : ws.y / ps.y, ps.z == 0 ? mLocalScale.z : ws.z / ps.z);
-            } else {
-                AttachTo(p);
-            }
+            var wp = position; var wr = rotation; var ws = lossyScale;
+            AttachTo(p);
+            position = wp;
+            rotation = wr;
+            var ps = p == null ? Vector3.one : p.lossyScale;
+            mLocalScale = new Vector3(ps.x == 0 ? mLocalScale.x : ws.x / ps.x, ps.y == 0 ? mLocalScale.y : ws.y / ps.y, ps.z == 0 ? mLocalScale.z : ws.z / ps.z);
             if (go.mInScene && was != go.activeInHierarchy) {
                 if (was) Scene.Deactivate(go); else Scene.Activate(go);
             }
