@@ -114,7 +114,7 @@ public class DataTests : GameTest
     public void BundlesDownloadToSavePathAndLoadWithTheirDependencies()
     {
         var server = Server();
-        var gm = StartGame(Globals, server.Url);
+        var gm = StartGame(Globals);
         var core = Bundle(("atlas.txt", "core"));
         Write("server/android/0/core.ab", (byte[])core.Clone());
         string[] errors = { "-", "-" };

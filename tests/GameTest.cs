@@ -1,5 +1,5 @@
 // Shared test helpers: a fresh engine and data folder per test, the files the game reads, the log, the server
-// stand-in, and the game-side scene (cameras, UIRoot, _gamemain) for tests that start past the launcher.
+// stand-in, and the start as the example makes it (Scene.Build), for tests that start the game.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +15,8 @@ public abstract class GameTest : IDisposable
 {
     protected readonly string data = Path.Combine(Path.GetTempPath(), "gametest-" + Guid.NewGuid().ToString("N"));
     protected readonly List<string> log = new List<string>();
-    StubServer server;
+    protected StubServer server;
+    protected const string Strings = "{ \"9901\": { \"string\": \"Tips\" }, \"9902\": { \"string\": \"Loading...\" } }";
 
     protected GameTest()
     {
@@ -71,11 +72,11 @@ public abstract class GameTest : IDisposable
         return png;
     }
 
-    /// <summary>The server stand-in on a free port, answering from dataPath/server.</summary>
+    /// <summary>The server stand-in on a free port, answering from dataPath/server (one per test).</summary>
     protected StubServer Server()
     {
         Directory.CreateDirectory(Path.Combine(data, "server"));
-        return server = StubServer.Start(0, Path.Combine(data, "server"));
+        return server ?? (server = StubServer.Start(0, Path.Combine(data, "server")));
     }
 
     /// <summary>A profile as profile.json holds it (ProfileFields) under id 1.</summary>
@@ -92,27 +93,23 @@ public abstract class GameTest : IDisposable
     }
 
     /// <summary>
-    /// The game past the launcher: cameras, UIRoot and _gamemain as the scene holds them, with globals.lua as given;
-    /// runs frames until gameInit has run.
+    /// The start as the example makes it (Scene.Build), with the profile pointing at the server stand-in, the server
+    /// answering the handshake with `handshake` (none: `{}`) and globals.lua as given; frames are run by the caller.
     /// </summary>
-    protected GameMain StartGame(string globalsLua, string url = "http://127.0.0.1:9/")
+    protected abPatchUI Launch(string handshake = null, string globalsLua = "function gameInit() end", bool debug = true, bool ab = false)
     {
+        Write("profile.json", Profile(Server().Url, "1", debug));
+        Write("strings.json", Strings);
+        if (handshake != null) Write("server/Account/Handshake.json", handshake);
         Lua("script/globals.lua", globalsLua);
-        foreach (var cam in new[] { "UICamera", "StageCamera" }) {
-            var c = new GameObject(cam);
-            c.AddComponent<Camera>();
-            c.AddComponent<UICamera>();
-        }
-        var root = new GameObject("UIRoot");
-        root.AddComponent<UIRoot>();
-        root.AddComponent<UIScreenAdaptive>();
-        var gmObj = new GameObject("_gamemain");
-        gmObj.SetActive(false);
-        var gm = gmObj.AddComponent<GameMain>();
-        gmObj.AddComponent<AudioSource>();
-        gm.profileAsset = new TextAsset(Profile(url));
-        gmObj.SetActive(true);
-        Assert.True(Host.RunUntil(() => gm.isInited(GameMain.INITFLAG_LOADAB), 10), "gameInit did not run");
+        return Scene.Build(data, 1, ab);
+    }
+
+    /// <summary>The game past the launcher's hand-over: runs frames until gameInit has run.</summary>
+    protected GameMain StartGame(string globalsLua)
+    {
+        var gm = Launch(null, globalsLua).gm;
+        Assert.True(Host.RunUntil(() => gm.isInited(GameMain.INITFLAG_LOADAB), 10), "gameInit did not run\n" + string.Join("\n", log));
         return gm;
     }
 }

@@ -11,8 +11,6 @@ using Xunit;
 
 public class LauncherTests : GameTest
 {
-    const string Strings = "{ \"9901\": { \"string\": \"Tips\" }, \"9902\": { \"string\": \"Loading...\" } }";
-
     static abInfoManager Infos(string version, params (string file, byte[] bytes)[] files)
     {
         var m = new abInfoManager { version = version };
@@ -83,19 +81,6 @@ public class LauncherTests : GameTest
             server.Stop();
         }
     }
-
-    /// <summary>The launcher built as the example builds it, against a live server answering the handshake.</summary>
-    abPatchUI Launch(string handshake, string globalsLua = "function gameInit() end", bool debug = true, bool ab = false)
-    {
-        server = Server();
-        Write("profile.json", Profile(server.Url, "1", debug));
-        Write("strings.json", Strings);
-        if (handshake != null) Write("server/Account/Handshake.json", handshake);
-        Lua("script/globals.lua", globalsLua);
-        return Scene.Build(data, 1, ab);
-    }
-
-    StubServer server;
 
     static object Console(string field)
     {

@@ -48,7 +48,7 @@ public class ServiceTests : GameTest
     public void ErrorsReachTheServerOncePerIntervalWithTheAccountLine()
     {
         var server = Server();
-        StartGame(Globals, server.Url);
+        StartGame(Globals);
         SetLastReport(Time.realtimeSinceStartup - 60);
         List<Dictionary<string, string>> reports() {
             return server.Requests.Where(r => r.fields.GetValueOrDefault("a") == "ErrorReport").Select(r => r.fields).ToList();
