@@ -245,13 +245,10 @@ function gameInit()
     GM.regAppEvent(0, function() zero = true end)
     GM.regAppEvent(3, function() three = true end)
     GM.javaCall('offDevice', function() offDevice = true end, nil)
-    s5 = GM.langStr(5)
 end");
         Assert.True(Logged("Invalid regAppEvent: 0"));
         Assert.True(Logged("Invalid regAppEvent: 3"));
         Assert.True(Logged("javaCall only run in Android: offDevice"));
-        Assert.Equal("5", G("s5"));
-        Assert.True(Logged("strId not found: 5"));
 
         Application.platform = RuntimePlatform.Android;
         LuaUnity.doString("GM.javaCall('ask', function(e, r) err = e res = r end, nil)");

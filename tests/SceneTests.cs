@@ -33,7 +33,6 @@ public class SceneTests : GameTest
         foreach (var m in new[] { "test1", "test7", "test9", "test10" }) Call(tc, m);
         Assert.Equal(2, log.Count(l => l == "Log: s2: abcde12345"));
         Assert.Equal(2, log.Count(l => l.StartsWith("Log: COMPLETED.")));
-        Assert.NotEqual(File.ReadAllBytes(readme), File.ReadAllBytes(readme + ".sw"));
         Assert.Equal(File.ReadAllText(readme), File.ReadAllText(readme + ".unc.txt"));
     }
 

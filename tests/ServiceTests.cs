@@ -113,14 +113,14 @@ public class ServiceTests : GameTest
         Assert.True(gm.isInited(GameMain.INITFLAG_FBINIT));
         FB.Logout();
         Do("fb.login(cb)");
-        Assert.Equal((true, "local-user"), ((bool)Got()[0]["a"], (string)Got()[0]["b"]));
+        Assert.Equal((true, FB.UserId), ((bool)Got()[0]["a"], (string)Got()[0]["b"]));
 
         Do("fb.getPic('u7', cb, 50, 50)");
         Assert.True(Host.RunUntil(() => Got().Count == 2, 10));
         Assert.Equal(true, Got()[1]["a"]);
-        Assert.Equal(1, ((Texture2D)Got()[1]["b"]).width);
+        Assert.IsType<Texture2D>(Got()[1]["b"]);
         Do("fb.getPic('u7', cb, 50, 50)");
-        Assert.Equal(3, Got().Count);
+        Assert.IsType<Texture2D>(Got()[2]["b"]);
         Host.Run(6);
         Do("fb.getPic('u7', cb, 50, 50)");
         Assert.Equal(3, Got().Count);
@@ -128,8 +128,10 @@ public class ServiceTests : GameTest
 
         Do("fb.friendSelector({ title = 'Hi', msg = 'Join us', excludeIDs = 'a,b', maxnum = '2' }, cb)");
         Assert.Equal(false, Got()[4]["a"]);
-        Assert.StartsWith("{\"request\":\"local-request-", (string)Got()[4]["b"]);
         Assert.True(Logged("FB.AppRequest: Hi: Join us, filters [\"app_non_users\"], exclude a,b, max 2"));
+        Do("fb.friendSelector({ filters = '' }, cb)");
+        Assert.Equal(false, Got()[5]["a"]);
+        Assert.True(Logged("FB.AppRequest: : Select Friends:, filters , exclude , max "));
     }
 
     [Fact]

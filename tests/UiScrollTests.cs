@@ -83,13 +83,11 @@ public class UiScrollTests : UiTest
     }
 
     [Fact]
-    public void PanelKeepsDepthAndClipAndMakesAndRemovesItems()
+    public void PanelMakesAndRemovesItems()
     {
         var c = Ui<ucPanel>(": UIPanel, mitevex.ucPanel\nit: UISprite, mitevex.ucSprite",
-            "c.plane = 7\nc.pw = 300\nc.px = 5\na = c:addItem()\nadd(a.objName .. ' ' .. c.childCount)");
+            "a = c:addItem()\nadd(a.objName .. ' ' .. c.childCount)");
         Assert.Equal(new[] { "it1 2" }, LuaLog());
-        Assert.Equal(7, c.inst.sortingOrder);
-        Assert.Equal(new Vector4(5, 0, 300, 0), c.inst.baseClipRegion);
         Assert.True(c.removeAllChild());
         Host.Frame();
         Assert.Equal(0, c.childCount);

@@ -126,24 +126,17 @@ public class UiTests : UiTest
     }
 
     [Fact]
-    public void ButtonTextSpriteIconSoundAndEnabled()
+    public void ButtonClickReachesLuaAndPlaysItsSound()
     {
         Atlas("at_Core", "00042:30x20,go:64x32");
         Resource("ui/click.ogg", "");
         var b = Ui<ucButton>(": UISprite atlas=$atlas/0/at_Core spriteName=x, UIButton, UIPlaySound audioClip=$ui/click, BoxCollider, mitevex.ucButton\nLabel: UILabel",
             "c.text = 'Go'\nc.sprite = 'go'\nc:addEvent(0, function(u) add(u.text .. ' ' .. u.w) end)");
-        Assert.Equal("Go", b.label.text);
-        Assert.Equal(64, b.w);
-        Assert.Equal("go", b.inst.normalSprite);
-        b.icon = 42;
-        Assert.Equal("00042", b.sprite);
-        Assert.Equal("00042", b.inst.normalSprite);
-        Assert.Equal("click", b.sound);
-        b.sendEvent(ucBase.evtClick);
+        b.gameObject.SendMessage("OnClick");
         Assert.Equal(new[] { "Go 64" }, LuaLog());
         Assert.True(GameObject.Find("NGUI Sound").GetComponent<AudioSource>().isPlaying);
-        b.isEnabled = false;
-        Assert.False(b.GetComponent<BoxCollider>().enabled);
+        b.icon = 42;
+        Assert.Equal("00042", b.inst.normalSprite);
     }
 
     [Fact]

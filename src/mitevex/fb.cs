@@ -193,7 +193,7 @@ public class fb : MonoBehaviour {
 		string[] excludeIDsA = excludeIDs == string.Empty ? null : excludeIDs.Split(',');
 		string[] filterA = filters == string.Empty ? null : filters.Split(',');
 		
-		var filterStrings = filterA.ToList<object>();
+		var filterStrings = filterA == null ? null : filterA.ToList<object>();
 		
 		FB.AppRequest (
 		    msg,
