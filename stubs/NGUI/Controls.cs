@@ -105,7 +105,7 @@ public class UIToggle : MonoBehaviour {
 }
 
 public class UIInput : MonoBehaviour {
-    public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+    public enum KeyboardType { Default, NumberPad = 4 }
 
     public KeyboardType keyboardType = KeyboardType.Default;
     [NonSerialized] public List<EventDelegate> onChange = new List<EventDelegate>();

@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public class UIScrollView : MonoBehaviour {
-    public enum Movement { Horizontal, Vertical, Unrestricted }
+    public enum Movement { Horizontal, Vertical }
     public delegate void OnDragNotification();
 
     public Movement movement = Movement.Horizontal;

@@ -54,9 +54,7 @@ namespace UnityEngine
             }
             if (type == typeof(Transform)) return mTransform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true)) {
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 }) {
-                    if (req != null && !req.IsAbstract && GetComponent(req) == null) AddComponent(req);
-                }
+                if (!rc.m_Type0.IsAbstract && GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             }
             var c = (Component)Activator.CreateInstance(type, true);
             Attach(c);

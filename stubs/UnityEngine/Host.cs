@@ -201,7 +201,7 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    // Input as the host feeds it: PressKey/SetKey, SetMouseButton, mousePosition, SetTouches, SetAxis, acceleration.
+    // Input as the host feeds it: PressKey/SetKey, SetMouseButton, mousePosition, SetAxis, acceleration (no touches).
     public static class Input
     {
         static readonly HashSet<KeyCode> sWant = new HashSet<KeyCode>(), sHeld = new HashSet<KeyCode>(),
@@ -232,7 +232,6 @@ namespace UnityEngine
         }
         public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
         public static void SetAxis(string axisName, float value) { sAxes[axisName] = value; }
-        public static void SetTouches(params Touch[] touches) { sTouches = touches ?? new Touch[0]; }
 
         internal static void BeginFrame()
         {

@@ -10,7 +10,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         public int sortingOrder;
     }
 
@@ -69,7 +68,6 @@ namespace UnityEngine
         public AnimationClip clip;
         public string name;
         public float speed = 1f;
-        public float length { get { return clip != null ? clip.length : 0; } }
     }
 
     // legacy animation: the default clip plus a list of clips (prefab: clip=name:length clips=a:1;b:0.5)
@@ -78,8 +76,6 @@ namespace UnityEngine
         public AnimationClip clip;
         public AnimationClip[] clips = new AnimationClip[0];
         readonly Dictionary<string, AnimationState> mStates = new Dictionary<string, AnimationState>();
-        AnimationState mPlaying;
-        float mPlayStart;
 
         List<AnimationState> States()
         {
@@ -93,19 +89,7 @@ namespace UnityEngine
         }
         public int GetClipCount() { return States().Count; }
         public IEnumerator GetEnumerator() { return States().GetEnumerator(); }
-        public bool Play() { return clip != null && Play(clip.name); }
-        public bool Play(string animation)
-        {
-            var s = this[animation];
-            if (s == null) return false;
-            mPlaying = s;
-            mPlayStart = Time.time;
-            return true;
-        }
-        public void Stop() { mPlaying = null; }
-        public bool isPlaying {
-            get { return mPlaying != null && (Time.time - mPlayStart) * Math.Abs(mPlaying.speed) < mPlaying.length; }
-        }
+        public bool Play(string animation) { return this[animation] != null; }
     }
 
     public struct AnimatorStateInfo

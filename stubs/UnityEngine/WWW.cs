@@ -13,8 +13,6 @@ namespace UnityEngine
     {
         internal readonly List<KeyValuePair<string, string>> mFields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) { mFields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-        public byte[] data { get { return new FormUrlEncodedContent(mFields).ReadAsByteArrayAsync().Result; } }
     }
 
     public class WWW : IDisposable
