@@ -1,9 +1,9 @@
 // Stand-in for Prime31's Google in-app billing plug-in (GoogleIAB, GoogleIABManager, GooglePurchase, GoogleSkuInfo,
-// namespace p31.json). The billing service is not rebuilt: it answers unpaid. A purchase fails unless a test called
-// GoogleIAB.testGrant(sku) for it. Answers arrive on the next frame, raised by the GoogleIABManager object's Update.
+// namespace p31.json). The billing service is not rebuilt: it answers unpaid, and knows no titles or prices. A purchase
+// fails unless a test called GoogleIAB.testGrant(sku) for it (internal: the tests alone see it). Answers arrive on the
+// next frame, raised by the GoogleIABManager object's Update.
 using System;
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace p31.json {
@@ -92,7 +92,7 @@ public static class GoogleIAB {
     }
 
     // Test-only: from now on a purchase of sku is paid.
-    public static void testGrant(string sku) {
+    internal static void testGrant(string sku) {
         GoogleIABManager.inst.granted.Add(sku);
     }
 
@@ -109,9 +109,7 @@ public static class GoogleIAB {
             if (m.owned.TryGetValue(sku, out p)) {
                 purchases.Add(p);
             }
-            // title: the id's last part ("shop10"); price: its number, in dollars ("$10.00"), else "$1.00".
-            string name = sku.Substring(sku.LastIndexOf('.') + 1), n = Regex.Match(name, @"\d+").Value;
-            infos.Add(new GoogleSkuInfo { productId = sku, title = name, price = "$" + (n.Length > 0 ? n : "1") + ".00" });
+            infos.Add(new GoogleSkuInfo { productId = sku, title = "", price = "" });
         }
         GoogleIABManager.queried(purchases, infos);
     }
