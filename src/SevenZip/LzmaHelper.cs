@@ -56,7 +56,6 @@ namespace SevenZip.Compression.LZMA
             byte[] props = new byte[5];
             Array.Copy(src, props, 5);
             long len = BitConverter.ToInt64(src, 5);
-            if (len < 0 || len > int.MaxValue) return null;
             try {
                 byte[] ret = new byte[len];
                 using (LzmaStream lz = new LzmaStream(props, new MemoryStream(src, HEAD_LEN, src.Length - HEAD_LEN), src.Length - HEAD_LEN, len)) {

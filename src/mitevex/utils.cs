@@ -214,12 +214,7 @@ namespace mitevex
 
         public static byte[] loadFile(string path)
         {
-            try {
-                return File.Exists(path) ? File.ReadAllBytes(path) : null;
-            } catch (Exception e) {
-                Debug.LogWarning("loadFile(" + path + ") failed: " + e.Message);
-                return null;
-            }
+            return File.Exists(path) ? File.ReadAllBytes(path) : null;
         }
 
         /// Writes bytes, creating folders as needed; false on failure.
