@@ -270,9 +270,11 @@ public class BattleTests : GameTest
         Assert.Equal(new[] { "detect e1", "e1 hit by c", "e2 hit by c" }, LuaLog());
         Assert.False(shot);
         Assert.Equal(new Vector3(100, 0, 0), Effects("e0007").Single().transform.localPosition);
-        Run("c:incNoDetect() c:shootAttObjTarget(1000, 1, e3) a = G.createAttObj(1, c, false) a:shoot(1000, 300, a.y, function(o) add('landed ' .. o.x) end)");
+        // the colliding one crosses c, e1, ally f and e2: eCollide once for each foe
+        Run("c:incNoDetect() c:shootAttObjTarget(1000, 1, e3) a = G.createAttObj(1, c, true) a:reg(3, function(o, t) add('collide ' .. t.name) end)\n"
+            + "a:shoot(1000, 300, a.y, function(o) add('landed ' .. o.x) end)");
         Host.Run(0.5f);
-        Assert.Equal(new[] { "detect e1", "e1 hit by c", "e2 hit by c", "landed 300", "e3 hit by c" }, LuaLog());
+        Assert.Equal(new[] { "detect e1", "e1 hit by c", "e2 hit by c", "collide e1", "collide e2", "landed 300", "e3 hit by c" }, LuaLog());
         Assert.False(Get<gcAttObj>("a"));
     }
 

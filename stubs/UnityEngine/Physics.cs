@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (the Unity engine): plain physics — colliders keep their values; a Rigidbody moves by its
 // velocity and gravity each frame and comes to rest on top of a solid BoxCollider it falls onto (its friction slows
-// the sliding); Physics2D.Raycast tests the BoxCollider2D boxes of the layers asked for.
+// the sliding); Physics2D.Raycast tests the BoxCollider2D boxes of the layers asked for; a trigger BoxCollider2D, or
+// one on an object with a Rigidbody2D, that starts to overlap another sends OnTriggerEnter2D to both objects.
 using System;
 using System.Collections.Generic;
 
@@ -50,7 +51,7 @@ namespace UnityEngine
     {
         internal static Vector3 gravity = new Vector3(0, -9.81f, 0);
 
-        static IEnumerable<T> Active<T>() where T : Component
+        internal static IEnumerable<T> Active<T>() where T : Component
         {
             foreach (var go in Scene.objects.ToArray()) {
                 if (!go.activeInHierarchy) continue;
@@ -86,6 +87,7 @@ namespace UnityEngine
                 }
                 t.position = to;
             }
+            Physics2D.Step();
         }
     }
 
@@ -97,7 +99,42 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        // the nearest BoxCollider2D (world box from position, offset and size * lossyScale) on the masked layers
+        static HashSet<(Collider2D, Collider2D)> sContacts = new HashSet<(Collider2D, Collider2D)>();
+
+        // world box: centre from position and offset * lossyScale, half size from size * lossyScale
+        static void Box(BoxCollider2D b, out Vector2 c, out Vector2 h)
+        {
+            var ls = b.transform.lossyScale;
+            c = (Vector2)b.transform.position + new Vector2(b.offset.x * ls.x, b.offset.y * ls.y);
+            h = new Vector2(Math.Abs(b.size.x * ls.x) / 2, Math.Abs(b.size.y * ls.y) / 2);
+        }
+
+        static bool Reports(Collider2D c) { return c.isTrigger || c.GetComponent<Rigidbody2D>() != null; }
+
+        // OnTriggerEnter2D(the other collider) to both objects of each enabled pair whose boxes began to overlap
+        internal static void Step()
+        {
+            var cols = new List<BoxCollider2D>();
+            foreach (var b in Physics.Active<BoxCollider2D>()) if (b.enabled) cols.Add(b);
+            var now = new HashSet<(Collider2D, Collider2D)>();
+            for (int i = 0; i < cols.Count; i++) {
+                for (int j = i + 1; j < cols.Count; j++) {
+                    BoxCollider2D a = cols[i], b = cols[j];
+                    if (!Reports(a) && !Reports(b)) continue;
+                    Vector2 ca, ha, cb, hb;
+                    Box(a, out ca, out ha);
+                    Box(b, out cb, out hb);
+                    if (Math.Abs(ca.x - cb.x) >= ha.x + hb.x || Math.Abs(ca.y - cb.y) >= ha.y + hb.y) continue;
+                    now.Add((a, b));
+                    if (sContacts.Contains((a, b)) || sContacts.Contains((b, a))) continue;
+                    a.gameObject.SendMessage("OnTriggerEnter2D", b, SendMessageOptions.DontRequireReceiver);
+                    b.gameObject.SendMessage("OnTriggerEnter2D", a, SendMessageOptions.DontRequireReceiver);
+                }
+            }
+            sContacts = now;
+        }
+
+        // the nearest BoxCollider2D (world box) on the masked layers
         public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance = Mathf.Infinity, int layerMask = -5)
         {
             var hit = new RaycastHit2D();
@@ -107,9 +144,8 @@ namespace UnityEngine
                 if (!go.activeInHierarchy || (layerMask & (1 << go.layer)) == 0) continue;
                 foreach (var b in go.GetComponents<BoxCollider2D>()) {
                     if (!b.enabled) continue;
-                    var ls = b.transform.lossyScale;
-                    var c = (Vector2)b.transform.position + new Vector2(b.offset.x * ls.x, b.offset.y * ls.y);
-                    var h = new Vector2(Math.Abs(b.size.x * ls.x) / 2, Math.Abs(b.size.y * ls.y) / 2);
+                    Vector2 c, h;
+                    Box(b, out c, out h);
                     float t0 = 0, t1 = best;
                     if (!Slab(origin.x, d.x, c.x - h.x, c.x + h.x, ref t0, ref t1) || !Slab(origin.y, d.y, c.y - h.y, c.y + h.y, ref t0, ref t1)) continue;
                     if (hit.collider == null || t0 < best) {
