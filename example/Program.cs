@@ -8,15 +8,15 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        if (args.Length < 1) {
+        int profileId = 1;
+        bool useAssetBundle = false, ok = true;
+        for (int i = 1; i < args.Length; i++) {
+            if (args[i] == "--profile" && i + 1 < args.Length) ok &= int.TryParse(args[++i], out profileId);
+            else if (args[i] == "--ab") useAssetBundle = true;
+        }
+        if (args.Length < 1 || !ok) {
             Console.WriteLine("usage: example DATA [--profile N] [--ab]");
             return 1;
-        }
-        int profileId = 1;
-        bool useAssetBundle = false;
-        for (int i = 1; i < args.Length; i++) {
-            if (args[i] == "--profile" && i + 1 < args.Length) profileId = int.Parse(args[++i]);
-            else if (args[i] == "--ab") useAssetBundle = true;
         }
 
         Host.realTime = true;
@@ -29,15 +29,15 @@ public static class Program
             if (cmd.Length == 0) continue;
             Console.WriteLine("> " + line.Trim());
             switch (cmd[0]) {
-            case "run":
-                Host.Run(cmd.Length > 1 ? float.Parse(cmd[1]) : 1);
+            case "run" when float.TryParse(cmd.Length > 1 ? cmd[1] : "1", out float secs):
+                Host.Run(secs);
                 break;
-            case "key":
-                Input.PressKey(Enum.Parse<KeyCode>(cmd[1]));
+            case "key" when cmd.Length > 1 && Enum.TryParse(cmd[1], out KeyCode key):
+                Input.PressKey(key);
                 Host.Run(0.1f);
                 break;
-            case "click":
-            case "send":
+            case "click" when cmd.Length > 1:
+            case "send" when cmd.Length > 2:
                 var go = Scene.Find(cmd[1]);
                 if (go == null) {
                     Console.WriteLine("no GameObject at " + cmd[1]);

@@ -54,6 +54,14 @@ public class LevelHelper : MonoBehaviour
 	
 	public static void reloadCurWindow()
 	{
+		ucWnd cur = null;
+		mitevex.utils.iterateComponents<ucWnd>(LuaWin.UIRoot, false, (ucWnd wnd, object arg) => { cur = wnd; return true; }, null);
+		if (cur != null)
+		{
+			string name = cur.name;
+			DestroyImmediate(cur.gameObject);
+			LuaWin.create(name);
+		}
 	}
 	
 	// 上滑+右滑+屡动作检测
@@ -155,7 +163,7 @@ public class LevelHelper : MonoBehaviour
 	{
 		// Input.acceleration is in g, so the default of 3 on the squared magnitude means about
 		// 1.73 g. The 3-second cooldown keeps one shake from toggling the window repeatedly.
-		if (Input.GetKeyDown(KeyCode.F1) ||
+		if (Input.GetKeyDown(KeyCode.F1) || isGestureDone() ||
 			(shakeToOpenGM) && (Input.acceleration.sqrMagnitude > shakeAcceleration && Time.time - lastShakeTick >= 3f))
 		{
 			lastShakeTick = Time.time;

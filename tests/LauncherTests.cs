@@ -160,9 +160,17 @@ public class LauncherTests : GameTest
         Assert.Equal(1.0, LuaUnity.l["gmOpened"]);
         Key(KeyCode.F1);
         Assert.False(gm.activeSelf);
-        Key(KeyCode.F1);
+        Input.SetMouseButton(0, true);
+        for (double a = 0; a < 7; a += 0.5) {
+            Input.mousePosition = new Vector3((float)(640 + 150 * System.Math.Cos(a)), (float)(360 + 150 * System.Math.Sin(a)), 0);
+            Host.Frame();
+        }
         Assert.True(gm.activeSelf);
         Assert.Equal(1.0, LuaUnity.l["gmOpened"]);
+        LuaUnity.doString("lwGameMaster.onCreate = nil");
+        Key(KeyCode.F5);
+        Assert.True(gm == null);
+        Assert.Equal(2.0, LuaUnity.l["gmOpened"]);
 
         foreach (var (key, speed) in new[] { (KeyCode.Alpha2, 2f), (KeyCode.Alpha3, 3f), (KeyCode.Alpha4, 4f), (KeyCode.Alpha9, 9f), (KeyCode.Alpha1, 1f) }) {
             Key(key);

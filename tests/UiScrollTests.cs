@@ -139,7 +139,8 @@ public class UiScrollTests : UiTest
             + "mitevex.ucDragDropItemCtrl cloneOnDrag=true mDragCamera=@cam\ntarget: UISprite, mitevex.ucSprite",
             "it = c:get('it')\nit:addEvent(17, function(u) add('start ' .. u.objName .. ' ' .. u.x) end)\n"
             + "it:addEvent(18, function(u, t) add('drop ' .. t.name) end)\n"
-            + "cam = c:get('cam')\ncam:addEvent(17, function(u) return u.objName == 'target' end)");
+            + "cam = c:get('cam')\ncam:addEvent(17, function(u) add('cam start ' .. u.objName) return true end)\n"
+            + "cam:addEvent(18, function(u, t) add('cam drop ' .. t.name) return true end)");
         var it = c.getObj("it");
         var cam = (ucDragCamera)c.get("cam");
         Host.Frame();
@@ -156,8 +157,7 @@ public class UiScrollTests : UiTest
         Host.Frame();
         Assert.True(clone == null);
         Assert.Equal(50f, it.transform.localPosition.x);
-        Assert.Equal(new[] { "start it(Clone) 60", "drop target" }, LuaLog());
-        Assert.True(cam.onCamDragDropStart(UICamera.hoveredObject));
+        Assert.Equal(new[] { "cam start it(Clone)", "start it(Clone) 60", "drop target", "cam drop target" }, LuaLog());
     }
 
     [Fact]

@@ -64,6 +64,10 @@ namespace mitevex
 				// the scrolled area.
 				p.x -= mDragCamera.transform.localPosition.x;
 				mTrans.localPosition = p;
+				if(mDragCamera.onCamDragDropStart != null)
+				{
+					mDragCamera.onCamDragDropStart(gameObject);
+				}
 			}
 			if(mUIDragCamera != null)
 			{
@@ -85,6 +89,10 @@ namespace mitevex
 			if(mBase != null)
 			{
 				mBase.OnDragDropRelease(gameObject, surface);
+			}
+			if(mDragCamera != null && mDragCamera.onCamDragDropRelease != null)
+			{
+				mDragCamera.onCamDragDropRelease(gameObject, surface);
 			}
 			base.OnDragDropRelease(surface);
 		}
