@@ -58,7 +58,7 @@ end");
 function gameInit()
     root = GM.uiRoot
     a = LU.instancePrefab('p/box', root, 1, 2, 3)
-    b = LU.instancePrefab('p/box', root, V3.__new(4, 5, 6))
+    b = LU.instancePrefab('p/box', root, V3(4, 5, 6))
     c = LU.instance(a, 'c', b, 7, 8, 9)
     flyTime = LU.animationTime(LU.instancePrefab('p/fly', root))
     atlas = LU.loadAtlas('atlas/a')

@@ -37,7 +37,7 @@ public class UiTests : UiTest
     public void EventsReachLuaWithTheControlFirst()
     {
         var c = Ui<ucSprite>(": UISprite, BoxCollider, mitevex.ucSprite\nd: UISprite, mitevex.ucSprite",
-            "c:addEvent(0, function(u, a) add('click ' .. u.objName .. ' ' .. a) end, 'x')\n"
+            "c:addEvent(0, function(u, a, b) add('click ' .. u.objName .. ' ' .. a .. b) end, 'x', 'y')\n"
             + "c:addEvent(4, function(u, p) add('press ' .. tostring(p)) end)\n"
             + "c:addEvent(1, function(u) add('submit') end)\n"
             + "c:addEvent(8, function(u, d) add('drop ' .. d.name) end)\n"
@@ -52,10 +52,10 @@ public class UiTests : UiTest
         c.gameObject.SendMessage("OnDragStart");
         UICamera.hoveredObject = c.getObj("d");
         c.gameObject.SendMessage("OnDragEnd");
-        Assert.Equal(new[] { "click uuT x", "press true", "submit", "drop d", "drag 5", "start uuT", "end d" }, LuaLog());
+        Assert.Equal(new[] { "click uuT xy", "press true", "submit", "drop d", "drag 5", "start uuT", "end d" }, LuaLog());
 
-        LuaUnity.doString("c:resetEvent(0, function(u) add('again') end) c:sendEvent(0) c:sendEvent(4)");
-        Assert.Equal("again", LuaLog().Last());
+        LuaUnity.doString("c:resetEvent(0, function(u, a, b) add('again' .. a .. b) end, 1, 2) c:sendEvent(0) c:sendEvent(4)");
+        Assert.Equal("again12", LuaLog().Last());
         Assert.Equal(8, LuaLog().Count);
         Assert.True(Logged("sendEvent evt not found: 4"));
     }

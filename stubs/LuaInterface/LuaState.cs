@@ -222,6 +222,8 @@ namespace LuaInterface
     class SafeDescriptor : IUserDataDescriptor
     {
         readonly IUserDataDescriptor d;
+        /// The overloads of each method name that has a params one (none for the others), read by byCount.
+        readonly Dictionary<string, MethodInfo[]> paramsOverloads = new Dictionary<string, MethodInfo[]>();
 
         public SafeDescriptor(IUserDataDescriptor d)
         {
@@ -233,7 +235,31 @@ namespace LuaInterface
 
         public DynValue Index(Script script, object obj, DynValue index, bool isDirectIndexing)
         {
-            return safe(guard(() => d.Index(script, obj, index, isDirectIndexing)));
+            return safe(guard(() => byCount(script, obj, index, d.Index(script, obj, index, isDirectIndexing))));
+        }
+
+        /// A call with more arguments than an overload of the method has parameters goes to an overload that takes
+        /// them all (a params one), as the binding matches the count: MoonSharp would pick the shorter one and drop them.
+        DynValue byCount(Script script, object obj, DynValue index, DynValue v)
+        {
+            if (v == null || v.Type != DataType.ClrFunction || index.Type != DataType.String) return v;
+            if (!paramsOverloads.TryGetValue(index.String, out MethodInfo[] ms)) {
+                ms = Type.GetMethods().Where(m => m.Name == index.String && MethodMemberDescriptor.CheckMethodIsCompatible(m, false)).ToArray();
+                paramsOverloads[index.String] = ms = ms.Any(isParams) ? ms : new MethodInfo[0];
+            }
+            if (ms.Length < 2) return v;
+            return DynValue.NewCallback((ctx, args) => {
+                int n = args.Count - (args.IsMethodCall ? 1 : 0);
+                MethodInfo[] fit = ms.Where(m => isParams(m) || m.GetParameters().Length >= n).ToArray();
+                if (fit.Length == ms.Length) return v.Callback.ClrCallback(ctx, args);
+                var o = new OverloadedMethodMemberDescriptor(index.String, Type, fit.Select(m => new MethodMemberDescriptor(m, InteropAccessMode.Reflection)));
+                return o.GetCallback(script, obj)(ctx, args);
+            }, v.Callback.Name);
+        }
+
+        static bool isParams(MethodInfo m)
+        {
+            return m.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true;
         }
 
         public bool SetIndex(Script script, object obj, DynValue index, DynValue value, bool isDirectIndexing)
@@ -246,8 +272,12 @@ namespace LuaInterface
             return d.AsString(obj);
         }
 
+        /// Calling a type (luanet.import_type's result, e.g. Vector3(1, 2, 3)) calls its constructor.
         public DynValue MetaIndex(Script script, object obj, string metaname)
         {
+            if (obj == null && metaname == "__call") {
+                return safe(DynValue.NewCallback((ctx, args) => ctx.Call(Index(script, null, DynValue.NewString("__new"), true), args.GetArray(1))));
+            }
             return safe(d.MetaIndex(script, obj, metaname));
         }
 
