@@ -56,9 +56,8 @@ namespace mitevex {
 
         /// 加载字节码执行
         public static void loadBuffer(byte[] bytes, string chunkName="") {
-            // luaL_loadbuffer only compiles the chunk and pushes it on the stack; nothing here
-            // runs it.
             LuaDLL.luaL_loadbuffer(sLua.L, bytes, bytes.Length, chunkName);
+            LuaDLL.lua_pcall(sLua.L, 0, 0, 0);
         }
 
         public static object[] callLua(string luaFuncName, params object[] args) {

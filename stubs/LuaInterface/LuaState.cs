@@ -29,7 +29,7 @@ namespace LuaInterface
         public const int gErrFunc = 1;
 
         internal readonly Script script;
-        /// Values left by luaL_loadbuffer and lua_dostring, read by ObjectTranslator.
+        /// Values left by luaL_loadbuffer, lua_pcall and lua_dostring, read by ObjectTranslator.
         internal readonly List<DynValue> stack = new List<DynValue>();
         public IntPtr L { get; private set; }
 
@@ -171,6 +171,23 @@ namespace LuaInterface
         public static int luaL_loadbuffer(IntPtr L, byte[] buff, int size, string name)
         {
             return onStack(L, 3, true, s => s.LoadStream(new MemoryStream(buff, 0, size), null, name));
+        }
+
+        /// Calls the function under the nArgs arguments on top of the stack, taking them all off, and leaves
+        /// nResults of its results there (all for LUA_MULTRET, -1), or the error message; 0 or LUA_ERRRUN (2).
+        public static int lua_pcall(IntPtr L, int nArgs, int nResults, int errfunc)
+        {
+            List<DynValue> stack = LuaState.of(L).stack;
+            int at = stack.Count - nArgs - 1;
+            DynValue f = stack[at];
+            DynValue[] args = stack.GetRange(at + 1, nArgs).ToArray();
+            stack.RemoveRange(at, nArgs + 1);
+            return onStack(L, 2, false, s => {
+                DynValue r = s.Call(f, args);
+                DynValue[] rs = r.Type == DataType.Tuple ? r.Tuple : r.Type == DataType.Void ? new DynValue[0] : new[] { r };
+                stack.AddRange(nResults < 0 ? rs : rs.Concat(Enumerable.Repeat(DynValue.Nil, nResults)).Take(nResults));
+                return r;
+            });
         }
     }
 
