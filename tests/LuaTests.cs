@@ -36,9 +36,6 @@ end");
         Assert.Equal(1.0, G("beforeCall"));
         Assert.Equal(2.0, G("mods"));
         Assert.Equal(2.0, G("ds"));
-        Assert.Null(G("bufRan"));
-        var chunk = new ObjectTranslator().getFunction(LuaUnity.l.L, -1);
-        Assert.Equal("buf", chunk.Call()[0]);
         Assert.Equal(true, G("bufRan"));
         Assert.Equal(5.0, G("sum"));
         Assert.Equal(true, G("sameTb"));
@@ -58,7 +55,7 @@ end");
 function gameInit()
     root = GM.uiRoot
     a = LU.instancePrefab('p/box', root, 1, 2, 3)
-    b = LU.instancePrefab('p/box', root, V3.__new(4, 5, 6))
+    b = LU.instancePrefab('p/box', root, V3(4, 5, 6))
     c = LU.instance(a, 'c', b, 7, 8, 9)
     flyTime = LU.animationTime(LU.instancePrefab('p/fly', root))
     atlas = LU.loadAtlas('atlas/a')

@@ -29,7 +29,7 @@ namespace LuaInterface
         public const int gErrFunc = 1;
 
         internal readonly Script script;
-        /// Values left by luaL_loadbuffer and lua_dostring, read by ObjectTranslator.
+        /// Values left by luaL_loadbuffer, lua_pcall and lua_dostring, read by ObjectTranslator.
         internal readonly List<DynValue> stack = new List<DynValue>();
         public IntPtr L { get; private set; }
 
@@ -172,6 +172,23 @@ namespace LuaInterface
         {
             return onStack(L, 3, true, s => s.LoadStream(new MemoryStream(buff, 0, size), null, name));
         }
+
+        /// Calls the function under the nArgs arguments on top of the stack, taking them all off, and leaves
+        /// nResults of its results there (all for LUA_MULTRET, -1), or the error message; 0 or LUA_ERRRUN (2).
+        public static int lua_pcall(IntPtr L, int nArgs, int nResults, int errfunc)
+        {
+            List<DynValue> stack = LuaState.of(L).stack;
+            int at = stack.Count - nArgs - 1;
+            DynValue f = stack[at];
+            DynValue[] args = stack.GetRange(at + 1, nArgs).ToArray();
+            stack.RemoveRange(at, nArgs + 1);
+            return onStack(L, 2, false, s => {
+                DynValue r = s.Call(f, args);
+                DynValue[] rs = r.Type == DataType.Tuple ? r.Tuple : r.Type == DataType.Void ? new DynValue[0] : new[] { r };
+                stack.AddRange(nResults < 0 ? rs : rs.Concat(Enumerable.Repeat(DynValue.Nil, nResults)).Take(nResults));
+                return r;
+            });
+        }
     }
 
     /// Every C# type reaches Lua as userdata (automatic registration) through a SafeDescriptor.
@@ -222,6 +239,8 @@ namespace LuaInterface
     class SafeDescriptor : IUserDataDescriptor
     {
         readonly IUserDataDescriptor d;
+        /// The overloads of each method name that has a params one (none for the others), read by byCount.
+        readonly Dictionary<string, MethodInfo[]> paramsOverloads = new Dictionary<string, MethodInfo[]>();
 
         public SafeDescriptor(IUserDataDescriptor d)
         {
@@ -233,7 +252,31 @@ namespace LuaInterface
 
         public DynValue Index(Script script, object obj, DynValue index, bool isDirectIndexing)
         {
-            return safe(guard(() => d.Index(script, obj, index, isDirectIndexing)));
+            return safe(guard(() => byCount(script, obj, index, d.Index(script, obj, index, isDirectIndexing))));
+        }
+
+        /// A call with more arguments than an overload of the method has parameters goes to an overload that takes
+        /// them all (a params one), as the binding matches the count: MoonSharp would pick the shorter one and drop them.
+        DynValue byCount(Script script, object obj, DynValue index, DynValue v)
+        {
+            if (v == null || v.Type != DataType.ClrFunction || index.Type != DataType.String) return v;
+            if (!paramsOverloads.TryGetValue(index.String, out MethodInfo[] ms)) {
+                ms = Type.GetMethods().Where(m => m.Name == index.String && MethodMemberDescriptor.CheckMethodIsCompatible(m, false)).ToArray();
+                paramsOverloads[index.String] = ms = ms.Any(isParams) ? ms : new MethodInfo[0];
+            }
+            if (ms.Length < 2) return v;
+            return DynValue.NewCallback((ctx, args) => {
+                int n = args.Count - (args.IsMethodCall ? 1 : 0);
+                MethodInfo[] fit = ms.Where(m => isParams(m) || m.GetParameters().Length >= n).ToArray();
+                if (fit.Length == ms.Length) return v.Callback.ClrCallback(ctx, args);
+                var o = new OverloadedMethodMemberDescriptor(index.String, Type, fit.Select(m => new MethodMemberDescriptor(m, InteropAccessMode.Reflection)));
+                return o.GetCallback(script, obj)(ctx, args);
+            }, v.Callback.Name);
+        }
+
+        static bool isParams(MethodInfo m)
+        {
+            return m.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true;
         }
 
         public bool SetIndex(Script script, object obj, DynValue index, DynValue value, bool isDirectIndexing)
@@ -246,8 +289,12 @@ namespace LuaInterface
             return d.AsString(obj);
         }
 
+        /// Calling a type (luanet.import_type's result, e.g. Vector3(1, 2, 3)) calls its constructor.
         public DynValue MetaIndex(Script script, object obj, string metaname)
         {
+            if (obj == null && metaname == "__call") {
+                return safe(DynValue.NewCallback((ctx, args) => ctx.Call(Index(script, null, DynValue.NewString("__new"), true), args.GetArray(1))));
+            }
             return safe(d.MetaIndex(script, obj, metaname));
         }
 
