@@ -152,10 +152,10 @@ public class LauncherTests : GameTest
         }
         Assert.True(gm.activeSelf);
         Assert.Equal(1.0, LuaUnity.l["gmOpened"]);
-        LuaUnity.doString("lwGameMaster.onCreate = nil");
+        Lua("wnd/lwGameMaster.lua", "lwGameMaster = {}\nfunction lwGameMaster.onCreate(w) gmOpened = 10 end");
         Key(KeyCode.F5);
         Assert.True(gm == null);
-        Assert.Equal(2.0, LuaUnity.l["gmOpened"]);
+        Assert.Equal(10.0, LuaUnity.l["gmOpened"]);
 
         foreach (var (key, speed) in new[] { (KeyCode.Alpha2, 2f), (KeyCode.Alpha3, 3f), (KeyCode.Alpha4, 4f), (KeyCode.Alpha9, 9f), (KeyCode.Alpha1, 1f) }) {
             Key(key);

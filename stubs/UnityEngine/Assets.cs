@@ -53,7 +53,8 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> sCache = new Dictionary<string, Object>();
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
-        // reads dataPath/Resources/<path>.<ext>; the same path and type give the same asset object
+        // reads dataPath/Resources/<path>.<ext>; the same path and type give the same asset object until the file is
+        // edited (as the editor imports it again)
         public static Object Load(string path, Type type)
         {
             var full = Path.Combine(Application.dataPath, "Resources", path);
@@ -62,7 +63,7 @@ namespace UnityEngine
             var name = Path.GetFileName(full);
             foreach (var f in Directory.GetFiles(dir, name + ".*").OrderBy(x => x, StringComparer.Ordinal)) {
                 if (Path.GetFileNameWithoutExtension(f) != name) continue;
-                var key = f + "|" + Assets.Effective(f, type).FullName;
+                var key = f + "|" + Assets.Effective(f, type).FullName + "|" + File.GetLastWriteTimeUtc(f).Ticks;
                 Object o;
                 if (sCache.TryGetValue(key, out o) && o) return o;
                 o = Assets.Make(Path.GetFileName(f), () => File.ReadAllBytes(f), type, null);

@@ -201,7 +201,7 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    // Input as the host feeds it: PressKey/SetKey, SetMouseButton, mousePosition, SetAxis, acceleration (no touches).
+    // Input as the host feeds it: PressKey, SetMouseButton, mousePosition, SetAxis, acceleration (no touches).
     public static class Input
     {
         static readonly HashSet<KeyCode> sWant = new HashSet<KeyCode>(), sHeld = new HashSet<KeyCode>(),
@@ -224,13 +224,13 @@ namespace UnityEngine
 
         // host side: down during the coming frame, up in the one after
         public static void PressKey(KeyCode key) { sWant.Add(key); sRelease.Add(key); }
-        // host side: held from the coming frame until set false
-        public static void SetKey(KeyCode key, bool down)
+        // host side: the mouse button held from the coming frame until set false
+        public static void SetMouseButton(int button, bool down)
         {
+            var key = KeyCode.Mouse0 + button;
             if (down) sWant.Add(key); else sWant.Remove(key);
             sRelease.Remove(key);
         }
-        public static void SetMouseButton(int button, bool down) { SetKey(KeyCode.Mouse0 + button, down); }
         public static void SetAxis(string axisName, float value) { sAxes[axisName] = value; }
 
         internal static void BeginFrame()
