@@ -25,7 +25,7 @@ public class UIDragObjectEx : UIDragObject
         if (isRestorePosition) {
             CancelMovement();
             transform.localPosition = mOrgPosition;
-            mCollider.enabled = true;
         }
+        mCollider.enabled = true;
     }
 }

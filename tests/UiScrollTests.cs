@@ -38,7 +38,7 @@ public class UiScrollTests : UiTest
     {
         var c = Ui<ucScrollView>(View, "c:addEvent(5, function(u, i) add('sel ' .. i .. ' ' .. u.objName) end)\n"
             + "c:addEvent(12, function(u) add('start') end)\nc:addEvent(11, function(u) add('finish') end)\n"
-            + "c:addEvent(14, function(u) add('stop') end)\n"
+            + "c:addEvent(14, function(u) add('stop') end)\nc.centerOnChild = true\n"
             + "c:reshow(4, function(i, u) add('item ' .. i .. ' ' .. u.objName) end)");
         Assert.Equal(new[] { "sel 1 Item1", "item 1 Item1", "item 2 Item2", "item 3 Item3", "item 4 Item4" }, LuaLog());
         Host.Frame();
@@ -53,18 +53,23 @@ public class UiScrollTests : UiTest
         item.SendMessage("OnPress", false);
         Assert.Equal(-60f, c.x);
         Assert.Equal(60f, c.offsetX);
-        Host.Run(1f);
+        Host.Run(2f);
+        Assert.Equal(-100f, c.x);
         Assert.Equal(new[] { "sel 3 Item3", "start", "finish", "stop" }, LuaLog().Skip(5));
         Assert.True(c.moveTo(2));
         Host.Run(2f);
         Assert.Equal(-200f, c.x);
-        Assert.Equal(200f, c.offsetX);
+        LuaUnity.doString("c:moveTo(2, false) c:moveTo(1, false)");
+        Assert.Equal(100f, c.offsetX);
         Assert.True(c.delItem());
         Assert.Equal(3, c.itemNum);
         Assert.Equal("sel 3 Item4", LuaLog().Last());
         Assert.True(c.delItem(2));
         Assert.Equal(1, c.value);
         Assert.Equal(c.getItem(1).transform, c.selection.transform.parent);
+        LuaUnity.doString("c:select(-1) c:addItem()");
+        Assert.Equal(2, c.value);
+        Assert.Equal("sel 3 Item5", LuaLog().Last());
     }
 
     [Theory]
@@ -112,23 +117,25 @@ public class UiScrollTests : UiTest
         Assert.Equal(165f, b.localPosition.x);
     }
 
-    [Fact]
-    public void WrapContentHandsTheShownDataIndicesToLua()
+    [Theory]
+    [InlineData("Horizontal")]
+    [InlineData("Vertical")]
+    public void WrapContentHandsTheShownDataIndicesToLua(string movement)
     {
-        var c = Ui<ucBase>(": UIPanel baseClipRegion=0,0,300,100, UIScrollView movement=Horizontal, mitevex.ucBase\n"
+        var c = Ui<ucBase>(": UIPanel baseClipRegion=0,0,300,300, UIScrollView movement=" + movement + ", mitevex.ucBase\n"
             + "w: UIWrapContent itemSize=100, mitevex.ucWrapContent\nw/item: UISprite, mitevex.ucSprite",
             "w = c:get('w')\nw:addEvent(21, function(u, wi, ri) add(u.objName .. ' ' .. ri) end)\nw:setRange(0, 19)");
         var w = (ucWrapContent)c.get("w");
         Assert.Equal(new[] { "item 0", "item2 1", "item3 2", "item4 3", "item5 4" }, LuaLog());
         Assert.Equal(20, w.itemNum);
-        Host.Frame();
         LuaUnity.doString("log = {} w:moveTo(10, false)");
         Host.Frame();
-        Assert.Equal(10, w.curIndex);
         Assert.Equal(new[] { 8, 9, 10, 11, 12 }, LuaLog().Select(s => int.Parse(s.Split(' ')[1])).OrderBy(i => i));
+        LuaUnity.doString("w:setRange(0, 29)");
+        Assert.Equal(new[] { 10, 13 }, new[] { w.curIndex, w.curIndexTo });
         w.moveTo(30);
         Host.Run(2f);
-        Assert.Equal(16, w.curIndex);
+        Assert.Equal(26, w.curIndex);
     }
 
     [Fact]
@@ -173,8 +180,10 @@ public class UiScrollTests : UiTest
         Assert.Equal(new Vector3(10, 0, 0), go.transform.localPosition);
         Assert.True(col.enabled);
         go.GetComponent<UIDragObjectEx>().isRestorePosition = false;
+        go.SendMessage("OnDragStart");
         go.SendMessage("OnDrag", new Vector2(20, 5));
         go.SendMessage("OnDragEnd");
         Assert.Equal(new Vector3(30, 5, 0), go.transform.localPosition);
+        Assert.True(col.enabled);
     }
 }

@@ -59,8 +59,8 @@ namespace mitevex
         }
 
         /// <summary>
-        /// Setting true adds a UICenterOnChild to this object if none is cached, while Awake caches
-        /// the grid's one, so the two may be different components.
+        /// Setting true adds a UICenterOnChild to the grid if none is cached, as Awake caches the
+        /// grid's one.
         /// </summary>
         public bool centerOnChild {
             get { 
@@ -71,7 +71,7 @@ namespace mitevex
             set {
                 if (mCenterOnChild == null)
                 {
-                    mCenterOnChild = utils.tryComponent<UICenterOnChild>(this.gameObject);
+                    mCenterOnChild = utils.tryComponent<UICenterOnChild>(grid.gameObject);
                 }
                 if (mCenterOnChild.enabled != value) // avoid NGUI saying useless log
                     mCenterOnChild.enabled = value;
@@ -241,7 +241,7 @@ namespace mitevex
         }
         /// <summary>
         /// After each add the list is repositioned, and the first item added while no selection is
-        /// shown becomes selected at index 0.
+        /// shown becomes selected at its own index.
         /// </summary>
         GameObject addItem(GameObject template)
         {
@@ -260,7 +260,7 @@ namespace mitevex
             reposition();
             if (enableSelection && !selection.activeSelf) // default select first one
             {
-                onSelect(0, go.transform);
+                onSelect(grid.inst.GetIndex(go.transform), go.transform);
             }
             return go;
         }
@@ -458,9 +458,9 @@ namespace mitevex
                     }
                     else
                     {
-                        // Without the spring, the window-space target is converted to world space
-                        // before moving.
-                        inst.MoveAbsolute(LuaWin.win2world(targetObjAnchorPos));
+                        // Without the spring, it moves by the distance to the target, as
+                        // ucWrapContent.moveTo does.
+                        inst.MoveRelative(targetObjAnchorPos - inst.transform.localPosition);
                     }
                 }
                 return true;

@@ -117,11 +117,12 @@ namespace mitevex
         }
 
         /// <summary>
-        /// Reset runs first so each tween plays from its start value rather than from where it
-        /// stopped.
+        /// Play sets the direction first, so the reset goes to the forward start; playing again
+        /// restarts a tween that was already at its end.
         /// </summary>
         public void resetPlay()
         {
+            play();
             reset();
             play();
         }
@@ -159,6 +160,7 @@ namespace mitevex
 
         public void resetPlayRev()
         {
+            playRev();
             reset();
             playRev();
         }

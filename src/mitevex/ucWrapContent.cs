@@ -81,7 +81,7 @@ namespace mitevex
                     // Truncates toward zero. A clipOffset.x of 250 with itemSize 100 gives 2.
                     return (int)(x / itemSize);
                 } else {
-                    return (int)(y / itemSize);
+                    return (int)(-y / itemSize);
                 }
             }
         }
@@ -90,7 +90,7 @@ namespace mitevex
                 if (mScrollView.canMoveHorizontally) {
                     return (int)((x + width) / itemSize);
                 } else {
-                    return (int)((y + height) / itemSize);
+                    return (int)((-y + height) / itemSize);
                 }
             }
         }
@@ -165,10 +165,10 @@ namespace mitevex
         protected override bool handleEvent(int evt, object fnLua, object[] args) { // 优化,一个item，可能翻页时,onInitializeItem会调用两次,所以用updIndex优化
             if (evt == evtWrapContentItem) {
                 inst.onInitializeItem += (GameObject go, int wrapIndex, int realIndex) => {
-                    // Keyed by wrapIndex alone, so a second call for the same slot in one frame is
-                    // skipped even if realIndex differs.
-                    if (!updIndex.ContainsKey(wrapIndex)) {
-                        updIndex[wrapIndex] = true;
+                    // Keeps each slot's last realIndex, so only a repeat of the same slot and
+                    // realIndex in one frame is skipped.
+                    if (!Equals(updIndex[wrapIndex], realIndex)) {
+                        updIndex[wrapIndex] = realIndex;
                         this.onLua(go, fnLua, utils.appendArgs(wrapIndex, realIndex, args));
                     }
                 };

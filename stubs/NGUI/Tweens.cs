@@ -32,9 +32,11 @@ public abstract class UITweener : MonoBehaviour {
     public void PlayForward() { Play(true); }
     public void PlayReverse() { Play(false); }
 
+    // Steps once at once, as NGUI does: a Once tween already at that end stops there.
     void Play(bool forward) {
         mDir = forward ? 1f : -1f;
         enabled = true;
+        Update();
     }
 
     // Back to the start of the current direction (the `to` end after PlayReverse).
