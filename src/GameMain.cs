@@ -960,23 +960,21 @@ public class GameMain : MonoBehaviour {
     }
 
     public static bool isChar(gcObject gc) {
-        // OBJCLASS_CHAR shares bits with OBJCLASS_OBJ (0x10000), so a plain object or bubble also
-        // passes this test.
-        return (gc.objClass & OBJCLASS_CHAR) != 0;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR;
     }
 
     public static bool isNpc(gcObject gc) {
         // These compare the low 16 bits of objClass. For the OBJCLASS_CHAR_ constants, 0x30001
         // (NPC) gives 1, 0x30002 (hero) gives 2 and 0x30004 (castle) gives 4.
-        return (gc.objClass & OBJCLASS_CHAR) != 0 && (gc.objClass & ALIGNMASK_ALL) == ALIGN_HOME;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & ALIGNMASK_ALL) == ALIGN_HOME;
     }
 
     public static bool isHero(gcObject gc) {
-        return (gc.objClass & OBJCLASS_CHAR) != 0 && (gc.objClass & ALIGNMASK_ALL) == ALIGN_FOE;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & ALIGNMASK_ALL) == ALIGN_FOE;
     }
 
     public static bool isCastle(gcObject gc) {
-        return (gc.objClass & OBJCLASS_CHAR) != 0 && (gc.objClass & ALIGNMASK_ALL) == 4;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & ALIGNMASK_ALL) == 4;
     }
 
     public static BetterList<gcChar> getCharsByType(int targetType, int x1, int x2, int num, gcChar owner) {
@@ -1370,7 +1368,7 @@ public class GameMain : MonoBehaviour {
 		// Drops the report when no game server connection exists yet or when less than 60 units of
 		// utils.tick have passed since the last report, so an error raised every frame becomes at
 		// most one post per interval.
-		if (svrGame == null || utils.tick - gLastErrorReport < 1*60*1.0f) {
+		if (svrGame == null || gLastErrorReport != 0 && utils.tick - gLastErrorReport < 1*60*1.0f) {
 			return;
 		}
 		// The timestamp is taken before the post is built, so a report whose message formatting

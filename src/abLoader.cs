@@ -334,15 +334,14 @@ public class abLoader : MonoBehaviour
 	{
 		if (mitevex.utils.tick - lastUpdate >= BUNDLE_KEEPTIME / 60) {
 			lastUpdate = mitevex.utils.tick;
-			LinkedListNode<abCache> node;
-			while ((node = abTouchLists.Last) != null) {
+			LinkedListNode<abCache> node, prev;
+			for (node = abTouchLists.Last; node != null; node = prev) {
+				prev = node.Previous;
 				abCache ac = node.Value;
 				if (mitevex.utils.tick - ac.touchTime >= ac.keepTime) {
 					ac.handle.Unload(false);
 					abTouchLists.Remove(node);
 					abHandles.Remove(ac.abFile);
-				} else {
-					break;
 				}
 			}
 		}

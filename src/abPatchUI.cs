@@ -233,7 +233,7 @@ public class abPatchUI : MonoBehaviour
     {
         goMsgbox.SetActive(false);
         // Removes all downloaded content so the next handshake patches from scratch.
-        Directory.Delete(abLoader.savePath, true);
+        if (Directory.Exists(abLoader.savePath)) Directory.Delete(abLoader.savePath, true);
         doHandshake();
     }
 

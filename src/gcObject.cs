@@ -789,9 +789,9 @@ public class gcChar : gcObject
 			}
 		}
 		yield return new WaitForSeconds(length);
+		coWaitAnim = null;
 		((LuaInterface.LuaFunction)fnLua).Call(this);
 		
-		coWaitAnim = null;
 	}
 	
 	public void anmAttack(object fnLua = null)

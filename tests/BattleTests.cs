@@ -77,6 +77,8 @@ public class BattleTests : GameTest
         Host.Frame();
         var b = Get<gcBubble>("b");
         Assert.Equal(GameMain.OBJCLASS_OBJ_BUBBLE, b.objClass);
+        Assert.Equal("CN-- C-H- C--K ---- ----", Run("local s = {} for _, x in ipairs({c, h, k, o, b}) do s[#s + 1] = (G.isChar(x) and 'C' or '-')"
+            + " .. (G.isNpc(x) and 'N' or '-') .. (G.isHero(x) and 'H' or '-') .. (G.isCastle(x) and 'K' or '-') end return table.concat(s, ' ')"));
         Assert.Same(b.transform.Find("_icon").GetComponent<ucSprite>(), b.mSprite);
         Run("b.icon = 5");
         Assert.Equal("00005", b.mSprite.GetComponent<UISprite>().spriteName);
@@ -325,6 +327,9 @@ public class BattleTests : GameTest
         Run("c:anmRun() c:anmAttack(function() add('cached') end)");
         Host.Run(0.52f);
         Assert.Equal("cached", LuaLog().Last());
+        Run("log = {} function loop(ch) add('loop') ch:anmAttack(loop) end c:anmAttack(loop)");
+        Host.Run(3f);
+        Assert.Equal(5, LuaLog().Count);
     }
 
     [Fact]

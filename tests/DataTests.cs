@@ -89,6 +89,7 @@ public class DataTests : GameTest
         gm.StartCoroutine(abLoader.loadBundleLocalAsync("ui/b.ab", ab => b = ab));
         Assert.True(Wait(() => b != null));
         Assert.Equal("bee", ((TextAsset)b.mainAsset).text);
+        Assert.Same(b, abLoader.loadBundleLocal("ui/b.ab")); // b (kept 600 s) ends at the old end; it must not hold back a (5 s)
 
         var a = abLoader.loadBundleLocal("ui/a.ab", 5);
         Assert.Equal("hi", ((TextAsset)a.mainAsset).text);
@@ -98,7 +99,6 @@ public class DataTests : GameTest
         Assert.NotNull(((GameObject)abLoader.loadAssetLocal("ui/a.ab", "box", typeof(GameObject))).GetComponent<BoxCollider>());
         Assert.Equal("hi", ((TextAsset)abLoader.loadAssetLocal("ui/a.ab", null, typeof(TextAsset))).text);
         Assert.Null(abLoader.loadAssetLocal("ui/none.ab", null, typeof(TextAsset)));
-        Assert.Same(b, abLoader.loadBundleLocal("ui/b.ab"));
 
         // abLoader checks its cache every 10 s of tick; the last check (static) is put 7 s back.
         typeof(abLoader).GetField("lastUpdate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Time.realtimeSinceStartup - 7);

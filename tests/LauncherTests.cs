@@ -70,6 +70,8 @@ public class LauncherTests : GameTest
         Host.Frame();
         Assert.True(Host.RunUntil(() => msgBox.activeSelf, 10));
         Assert.Equal("can not do handshake. server: " + url, msgBox.transform.Find("lblError").GetComponent<UILabel>().text);
+        ui.gameObject.SendMessage("onReset"); // fresh install: nothing downloaded yet, the handshake is tried again
+        Assert.True(Host.RunUntil(() => msgBox.activeSelf, 10));
 
         server = StubServer.Start(server.Port, Path.Combine(data, "server"));
         try {

@@ -21,12 +21,6 @@ public class ServiceTests : GameTest
 
     static List<LuaTable> Got() { return ((LuaTable)LuaUnity.l["got"]).Values.Cast<LuaTable>().ToList(); }
 
-    // The throttle's last report time is static; tick restarts with each test.
-    static void SetLastReport(float t)
-    {
-        typeof(GameMain).GetField("gLastErrorReport", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, t);
-    }
-
     [Fact]
     public void GameHttpSendPostsClassMethodAndJsonArgs()
     {
@@ -47,9 +41,10 @@ public class ServiceTests : GameTest
     [Fact]
     public void ErrorsReachTheServerOncePerIntervalWithTheAccountLine()
     {
+        // The last report time is static and tick restarts with each test: it is put back to its start value.
+        typeof(GameMain).GetField("gLastErrorReport", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
         var server = Server();
         StartGame(Globals, server.Url);
-        SetLastReport(Time.realtimeSinceStartup - 60);
         List<Dictionary<string, string>> reports() {
             return server.Requests.Where(r => r.fields.GetValueOrDefault("a") == "ErrorReport").Select(r => r.fields).ToList();
         }
