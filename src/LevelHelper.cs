@@ -59,8 +59,10 @@ public class LevelHelper : MonoBehaviour
 		if (cur != null)
 		{
 			string name = cur.name;
+			bool isGm = cur == gmWnd;
 			DestroyImmediate(cur.gameObject);
-			LuaWin.create(name);
+			ucWnd wnd = LuaWin.create(name);
+			if (isGm) gmWnd = wnd;
 		}
 	}
 	

@@ -791,7 +791,6 @@ public class gcChar : gcObject
 		yield return new WaitForSeconds(length);
 		coWaitAnim = null;
 		((LuaInterface.LuaFunction)fnLua).Call(this);
-		
 	}
 	
 	public void anmAttack(object fnLua = null)

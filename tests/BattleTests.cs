@@ -131,6 +131,14 @@ public class BattleTests : GameTest
         Host.Frame();
         Input.SetAxis("Mouse ScrollWheel", 0);
         Assert.Equal((pan.MaxOrthoSize, 0f), (cam.orthographicSize, cam.transform.localPosition.x));
+        // Two fingers at 100 and 1100 that each moved by d along x: apart (d > 0) zooms in, together zooms out, within the limits.
+        foreach (var (d, size) in new[] { (50f, pan.MaxOrthoSize - 1), (400f, pan.MinOrthoSize), (-25f, 1.5f), (-500f, pan.MaxOrthoSize) }) {
+            Input.SetTouches(new Touch { position = new Vector2(100, 300), deltaPosition = new Vector2(-d, 0), phase = TouchPhase.Moved },
+                new Touch { position = new Vector2(1100, 300), deltaPosition = new Vector2(d, 0), phase = TouchPhase.Moved });
+            Host.Frame();
+            Assert.Equal(size, cam.orthographicSize, 3);
+        }
+        Input.SetTouches();
         s.enableCamera = false;
         s.stageBgObj.SendMessage("OnDrag", new Vector2(-120, 0));
         Assert.Equal(0, cam.transform.localPosition.x);

@@ -158,6 +158,12 @@ public class LauncherTests : GameTest
         Key(KeyCode.F5);
         Assert.True(gm == null);
         Assert.Equal(10.0, LuaUnity.l["gmOpened"]);
+        gm = Scene.Find("UIRoot/lwGameMaster");
+        Key(KeyCode.F1);
+        Assert.False(gm.activeSelf);
+        Key(KeyCode.F1);
+        Assert.True(gm.activeSelf);
+        Assert.Single(GameObject.Find("UIRoot").GetComponentsInChildren<ucWnd>(true), w => w.name == "lwGameMaster");
 
         foreach (var (key, speed) in new[] { (KeyCode.Alpha2, 2f), (KeyCode.Alpha3, 3f), (KeyCode.Alpha4, 4f), (KeyCode.Alpha9, 9f), (KeyCode.Alpha1, 1f) }) {
             Key(key);

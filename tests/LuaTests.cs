@@ -18,6 +18,7 @@ public class LuaTests : GameTest
     {
         Lua("m.lua", "mods = (mods or 0) + 1\nreturn 5");
         Lua("buf.lua", "bufRan = true\nreturn 'buf'");
+        Lua("bad.lua", "function (");
         StartGame(Imports + @"
 cfg = { on = true, sub = { n = 3 } }
 function add(a, b) return a + b end
@@ -27,6 +28,7 @@ function gameInit()
     beforeCall = mods
     f()
     LU.doString('ds = 1 + 1')
+    LU.loadBuffer(GM.LoadLuaSource('bad.lua'), 'bad')
     LU.loadBuffer(GM.LoadLuaSource('buf.lua'), 'buf')
     sum = LU.callLua('add', 2, 3)[0]
     sameTb = LU.tb('cfg.sub') == cfg.sub and LU.table('cfg') == cfg

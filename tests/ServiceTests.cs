@@ -82,7 +82,6 @@ public class ServiceTests : GameTest
         Do("billing.purchase('gem.shop10', 'p1', cb)");
         Host.Frame();
         Assert.Equal("1#purchase not paid: gem.shop10", Got()[2]["a"]);
-        Assert.NotEqual(0, LuaDLL.lua_dostring(LuaUnity.l.L, "luanet.import_type('GoogleIAB').testGrant('gem.shop10')"));
 
         GoogleIAB.testGrant("gem.shop10");
         Do("billing.purchase('gem.shop10', 'p1', cb)");

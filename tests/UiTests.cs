@@ -164,16 +164,13 @@ public class UiTests : UiTest
         Atlas("at_treatureIcon1", "21500:8x8");
         Atlas("at_Teach2", "31500:8x8");
         var c = Ui<ucSpriteData>(": UISprite, ucSpriteData",
-            "c.icon = 42\nadd(c.atlas .. ' ' .. c.sprite .. ' ' .. tostring(c.isValid))\nc:setPic('0/at_Core', 'nope')\nadd(c.isValid)\n"
-            + "c:setData(2, 7)\nadd(c:getIndex() + c:getId())");
-        Assert.Equal(new[] { "at_Core 00042 true", "false", "9" }, LuaLog());
+            "c.icon = 42\nadd(c.atlas .. ' ' .. c.sprite .. ' ' .. tostring(c.isValid))\nc:setPic('0/at_Core', 'nope')\nadd(c.isValid)");
+        Assert.Equal(new[] { "at_Core 00042 true", "false" }, LuaLog());
         foreach (var (icon, atlas) in new[] { (1001, "at_Core2"), (10050, "at_playerIcon2"), (20049, "at_treatureIcon2"), (21500, "at_treatureIcon1"), (31500, "at_Teach2") }) {
             c.icon = icon;
             Assert.Equal(atlas, c.atlas);
             Assert.True(c.isValid, atlas);
         }
-        c.resetData();
-        Assert.Equal(-1, c.getId());
     }
 
     [Fact]

@@ -35,11 +35,6 @@ public class UIScrollView : MonoBehaviour {
         UIPanel.Move(transform, relative);
     }
 
-    // Moves the content by a world-space amount.
-    public void MoveAbsolute(Vector3 absolute) {
-        MoveRelative(transform.InverseTransformPoint(absolute) - transform.InverseTransformPoint(Vector3.zero));
-    }
-
     // Back to where the content was when the view started.
     public void ResetPosition() {
         Remember();

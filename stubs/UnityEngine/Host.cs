@@ -201,7 +201,7 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    // Input as the host feeds it: PressKey, SetMouseButton, mousePosition, SetAxis, acceleration (no touches).
+    // Input as the host feeds it: PressKey, SetMouseButton, mousePosition, SetTouches, SetAxis, acceleration.
     public static class Input
     {
         static readonly HashSet<KeyCode> sWant = new HashSet<KeyCode>(), sHeld = new HashSet<KeyCode>(),
@@ -232,6 +232,8 @@ namespace UnityEngine
             sRelease.Remove(key);
         }
         public static void SetAxis(string axisName, float value) { sAxes[axisName] = value; }
+        // host side: the touches on the screen from now until set again (none: no finger down)
+        public static void SetTouches(params Touch[] touches) { sTouches = touches ?? new Touch[0]; }
 
         internal static void BeginFrame()
         {
