@@ -1,5 +1,6 @@
 // Audio through GameMain (AudioManager), the Lua-side ObjectPool and the ThreadManager's workers.
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using mitevex;
 using UnityEngine;
@@ -92,6 +93,8 @@ end
 function gameUpdate(dt) P.update() end");
         var l = LuaUnity.l;
         Assert.Equal(new object[] { 2.0, 1.0, 2.0, true }, new[] { l["made"], l["reset"], l["again"], l["same"] });
+        // The last trim (static) is put at now, whatever time the start took.
+        typeof(ObjectPool).GetField("sLastUpdate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Time.realtimeSinceStartup);
         Host.Run(9);
         Assert.Equal(0.0, l["gone"]);
         Host.Run(1.5f);
