@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using mitevex;
 using UnityEngine;
 using Xunit;
@@ -19,9 +18,6 @@ public class DataTests : GameTest
         foreach (var f in files) m.addInfo(f.file, new abInfo { abFile = f.file, crc = f.crc, size = f.size });
         return m;
     }
-
-    /// <summary>Frames until done, giving abLoader's worker threads real time.</summary>
-    static bool Wait(Func<bool> done) { return Host.RunUntil(() => { Thread.Sleep(10); return done(); }, 300); }
 
     [Fact]
     public void PreferencesAreEncryptedAndKeptPerProfile()

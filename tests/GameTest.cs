@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -50,6 +51,9 @@ public abstract class GameTest : IDisposable
     protected void Lua(string path, string code) { Resource("lua/" + path + ".bytes", code); }
 
     protected bool Logged(string part) { return log.Any(l => l.Contains(part)); }
+
+    /// <summary>Frames until done, giving abLoader's worker threads real time.</summary>
+    protected static bool Wait(Func<bool> done) { return Host.RunUntil(() => { Thread.Sleep(10); return done(); }, 300); }
 
     /// <summary>A bundle as the patch server and savePath hold it: a zip of the entries, encoded with the game's key.</summary>
     protected static byte[] Bundle(params (string name, string text)[] entries)

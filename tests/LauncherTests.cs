@@ -40,7 +40,7 @@ public class LauncherTests : GameTest
         Infos("2", ("0/core.ab", core), ("lua/script.ab", script)).save(Path.Combine(data, "server/android/abInfos.bytes"));
 
         var ui = Scene.Build(data, 1, true);
-        Assert.True(Host.RunUntil(() => !ui.gameObject.activeSelf, 300), "the launcher did not close\n" + string.Join("\n", log));
+        Assert.True(Wait(() => !ui.gameObject.activeSelf), "the launcher did not close\n" + string.Join("\n", log));
 
         var gets = server.Requests.Where(r => r.method == "GET").Select(r => r.path).ToList();
         Assert.Equal(new[] { "/android/abInfos.bytes", "/android/lua/script.ab" }, gets);
