@@ -28,7 +28,6 @@ public static class Scene
         launcher.SetActive(false);
         var ui = launcher.AddComponent<abPatchUI>();
         var gm = gmObj.AddComponent<GameMain>();
-        gmObj.AddComponent<AudioSource>();      // the music source of GameMain's AudioManager
         gm.profileAsset = profile;
         gm.profileType = (GameMain.ProfileType)profileId;
         gm.useAssetBundle = useAssetBundle;

@@ -140,6 +140,10 @@ function lwBag.onDestroy(wnd) destroyed = wnd end");
     [Fact]
     public void LuaWinPlacesUiAndConvertsCoordinates()
     {
+        var root = new GameObject("UIRoot").AddComponent<UIRoot>();
+        root.manualHeight = 800;
+        Assert.Equal(800, LuaWin.ScrHeight);
+        Object.DestroyImmediate(root.gameObject);
         Prefab("ui/uuLabel", ": UILabel depth=1, mitevex.ucLabel\nsub: UISprite depth=2 .active=false\n");
         StartGame(Imports + @"
 function gameInit()

@@ -127,6 +127,11 @@ public class ServiceTests : GameTest
         Do("fb.friendSelector({ filters = '' }, cb)");
         Assert.Equal(false, Got()[5]["a"]);
         Assert.True(Logged("FB.AppRequest: : Select Friends:, filters , exclude , max "));
+
+        FB.Logout();
+        typeof(FB).GetProperty("IsInitialized").SetValue(null, false); // FB.Login then answers an error
+        Do("fb.login(cb)");
+        Assert.Equal(false, Got()[6]["a"]);
     }
 
     [Fact]

@@ -70,13 +70,16 @@ public class UiScrollTests : UiTest
         LuaUnity.doString("c:select(-1) c:addItem()");
         Assert.Equal(2, c.value);
         Assert.Equal("sel 3 Item5", LuaLog().Last());
+        Assert.True(c.delItem(0));
+        Assert.Equal(1, c.value);
+        Assert.Equal(c.getItem(1).transform, c.selection.transform.parent);
     }
 
     [Theory]
-    [InlineData("Horizontal_Bottom", 300, 30, 10, -115)]
-    [InlineData("Horizontal_Top", 300, 30, 10, 155)]
-    [InlineData("Vertical_Right", 30, 200, 195, 20)]
-    [InlineData("Vertical_Left", 30, 200, -175, 20)]
+    [InlineData("Horizontal_Bottom", 300, 30, 10, -100)]
+    [InlineData("Horizontal_Top", 300, 30, 10, 140)]
+    [InlineData("Vertical_Right", 30, 200, 180, 20)]
+    [InlineData("Vertical_Left", 30, 200, -160, 20)]
     public void ListPutsTheScrollBarBesideTheView(string style, float w, float h, float x, float y)
     {
         var c = Ui<ucList>(": UIWidget, mitevex.ucList mScrollView=@sv mScrollBar=@sb mStyle=" + style + "\n"
@@ -141,7 +144,8 @@ public class UiScrollTests : UiTest
     {
         var c = Ui<ucBase>(": UIWidget, mitevex.ucBase\ncam: Camera, UIDraggableCamera, mitevex.ucDragCamera\n"
             + "it: Transform localPosition=50,0,0, UISprite, BoxCollider, UIDragCamera draggableCamera=@cam, mitevex.ucSprite, "
-            + "mitevex.ucDragDropItemCtrl cloneOnDrag=true mDragCamera=@cam\ntarget: UISprite, mitevex.ucSprite",
+            + "mitevex.ucDragDropItemCtrl cloneOnDrag=true mDragCamera=@cam\ntarget: UISprite, mitevex.ucSprite\n"
+            + "it2: UISprite, BoxCollider, UIDragCamera draggableCamera=@cam, mitevex.ucSprite, mitevex.ucDragDropItemCtrl",
             "it = c:get('it')\nit:addEvent(17, function(u) add('start ' .. u.objName .. ' ' .. u.x) end)\n"
             + "it:addEvent(18, function(u, t) add('drop ' .. t.name) end)\n"
             + "cam = c:get('cam')\ncam:addEvent(17, function(u) add('cam start ' .. u.objName) return true end)\n"
@@ -163,6 +167,11 @@ public class UiScrollTests : UiTest
         Assert.True(clone == null);
         Assert.Equal(50f, it.transform.localPosition.x);
         Assert.Equal(new[] { "cam start it(Clone)", "start it(Clone) 60", "drop target", "cam drop target" }, LuaLog());
+        var it2 = c.getObj("it2");
+        it2.SendMessage("OnDragStart");
+        it2.SendMessage("OnDragEnd");
+        it2.SendMessage("OnDrag", new Vector2(10, 0));
+        Assert.Equal(-20f, cam.x);
     }
 
     [Fact]

@@ -137,6 +137,10 @@ public class UiTests : UiTest
         Assert.True(GameObject.Find("NGUI Sound").GetComponent<AudioSource>().isPlaying);
         b.icon = 42;
         Assert.Equal("00042", b.inst.normalSprite);
+        Resource("audio/sound/0003.ogg", "");
+        var click = b.GetComponent<UIPlaySound>().audioClip;
+        b.sound = "0003";
+        Assert.Equal(("click", "0003"), (click.name, b.sound));
     }
 
     [Fact]

@@ -40,6 +40,7 @@ namespace mitevex
 			}
             AudioManager mgr = utils.tryComponent<AudioManager>(parent);
             AudioListener listener = utils.tryComponent<AudioListener>(parent);
+            utils.tryComponent<AudioSource>(parent); // the music source
 
             mgr._audioParentObj = parent;
             return mgr;

@@ -51,13 +51,18 @@ namespace mitevex {
 
         /// 执行lua语句
         public static void doString(string luaCode) {
-            LuaDLL.lua_dostring(sLua.L, luaCode);
+            if (LuaDLL.lua_dostring(sLua.L, luaCode) != 0) {
+                Debug.LogError(LuaDLL.lua_tostring(sLua.L, -1));
+                LuaDLL.lua_pop(sLua.L, 1);
+            }
         }
 
         /// 加载字节码执行
         public static void loadBuffer(byte[] bytes, string chunkName="") {
-            LuaDLL.luaL_loadbuffer(sLua.L, bytes, bytes.Length, chunkName);
-            LuaDLL.lua_pcall(sLua.L, 0, 0, 0);
+            if (LuaDLL.luaL_loadbuffer(sLua.L, bytes, bytes.Length, chunkName) != 0 || LuaDLL.lua_pcall(sLua.L, 0, 0, 0) != 0) {
+                Debug.LogError(LuaDLL.lua_tostring(sLua.L, -1));
+                LuaDLL.lua_pop(sLua.L, 1);
+            }
         }
 
         public static object[] callLua(string luaFuncName, params object[] args) {

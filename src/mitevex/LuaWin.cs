@@ -34,8 +34,8 @@ namespace mitevex
         {
             get
             {
-                // sUIRoot is assigned only by the UIRoot getter, so read UIRoot or ScrWidth before
-                // this.
+                // sUIRoot is assigned by init or the UIRoot getter, which finds it here if neither ran.
+                if (sUIRoot == null) sUIRoot = UIRoot.GetComponent<UIRoot>();
                 return sUIRoot.manualHeight;
             }
         }
@@ -73,6 +73,7 @@ namespace mitevex
             mLuaWndDir = luaWndDir;
             mLuaPrefabDir = luaPrefabDir;
             mUIPrefabDir = uiPrefabDir;
+            if (uiRoot != null) sUIRoot = uiRoot.GetComponent<UIRoot>();
         }
 
         /// <summary>

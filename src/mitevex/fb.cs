@@ -66,11 +66,11 @@ public class fb : MonoBehaviour {
 				} else {
 					Debug.LogWarning("LOGIN FAILED!!!!!!!!!!!!!!");
 				}
+			}
 
-				if (fnLua != null) {
-					LuaFunction lf = (LuaFunction)fnLua;
-					lf.Call(FB.IsLoggedIn, FB.UserId);
-				}
+			if (fnLua != null) {
+				LuaFunction lf = (LuaFunction)fnLua;
+				lf.Call(FB.IsLoggedIn, FB.UserId);
 			}
 		});
 	}

@@ -718,7 +718,7 @@ namespace mitevex
         /// object is inactive. The coroutine stops when the object is deactivated.
         /// </summary>
         public void regUpdate(float time, object fnLua) {
-            if (this.gameObject.activeSelf) {
+            if (this.gameObject.activeInHierarchy) {
                 StartCoroutine(fnUpdate(time, fnLua));
             }else {
                 Debug.LogWarning("ucBase:regUpdate() called, but object is not active, obj: " + this.gameObject.name);
@@ -752,7 +752,7 @@ namespace mitevex
             if (time < 0.016f) {
                 Debug.LogWarning("regUpdate() time must larger then 0.16sec, otherwise it maybe not correct in time operation.");
             }
-            if (this.gameObject.activeSelf) {
+            if (this.gameObject.activeInHierarchy) {
                 StartCoroutine(fnUpdate(time, cb));
             }
         }

@@ -42,7 +42,7 @@ namespace mitevex
 		}
 		public string sound { 
 			get { return mSound.audioClip.name; } 
-			set { mSound.audioClip.name = value; } 
+			set { mSound.audioClip = LuaUnity.loadAudioClip(GameMain.SOUND_DIR + value); } 
 		}
 
 		public Color color { 

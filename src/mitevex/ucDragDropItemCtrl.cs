@@ -71,7 +71,7 @@ namespace mitevex
 			}
 			if(mUIDragCamera != null)
 			{
-				// Stops the item also dragging the camera while it is being moved.
+				// Stops the item also dragging the camera while it is being moved; release turns it on again.
 				mUIDragCamera.enabled = false;
 			}
 			base.OnDragDropStart();
@@ -93,6 +93,10 @@ namespace mitevex
 			if(mDragCamera != null && mDragCamera.onCamDragDropRelease != null)
 			{
 				mDragCamera.onCamDragDropRelease(gameObject, surface);
+			}
+			if(mUIDragCamera != null)
+			{
+				mUIDragCamera.enabled = true;
 			}
 			base.OnDragDropRelease(surface);
 		}

@@ -56,27 +56,27 @@ namespace mitevex
 					mScrollBar.w = mScrollView.w;
 					mScrollBar.h = mScrollBarSize;
 					mScrollBar.x = mScrollView.x;
-					// Positions use centres: half the view height plus the full bar height plus
-					// spacing; e.g. view y 0, h 200, bar 30, spacing 5 gives y -135.
-					mScrollBar.y = mScrollView.y - mScrollView.h/2 - mScrollBar.h - mSpacing;
+					// Positions use centres: half the view height plus half the bar height plus
+					// spacing; e.g. view y 0, h 200, bar 30, spacing 5 gives y -120.
+					mScrollBar.y = mScrollView.y - mScrollView.h/2 - mScrollBar.h/2 - mSpacing;
 					break;
 				case Style.Horizontal_Top:
 					mScrollBar.w = mScrollView.w;
 					mScrollBar.h = mScrollBarSize;
 					mScrollBar.x = mScrollView.x;
-					mScrollBar.y = mScrollView.y + mScrollView.h/2 + mScrollBar.h + mSpacing;
+					mScrollBar.y = mScrollView.y + mScrollView.h/2 + mScrollBar.h/2 + mSpacing;
 					break;
 				case Style.Vertical_Right:
 					mScrollBar.w = mScrollBarSize;
 					mScrollBar.h = mScrollView.h;
-					// Same rule horizontally: view x 0, w 300 gives bar x 150+30+5 = 185.
-					mScrollBar.x = mScrollView.x + mScrollView.w/2 + mScrollBar.w + mSpacing;
+					// Same rule horizontally: view x 0, w 300 gives bar x 150+15+5 = 170.
+					mScrollBar.x = mScrollView.x + mScrollView.w/2 + mScrollBar.w/2 + mSpacing;
 					mScrollBar.y = mScrollView.y;
 					break;
 				case Style.Vertical_Left:
 					mScrollBar.w = mScrollBarSize;
 					mScrollBar.h = mScrollView.h;
-					mScrollBar.x = mScrollView.x - mScrollView.w/2 - mScrollBar.w - mSpacing;
+					mScrollBar.x = mScrollView.x - mScrollView.w/2 - mScrollBar.w/2 - mSpacing;
 					mScrollBar.y = mScrollView.y;
 					break;
 			}

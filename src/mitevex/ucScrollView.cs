@@ -297,6 +297,7 @@ namespace mitevex
             // The selection marker is moved back under the scroll view before DestroyImmediate so
             // it is not destroyed with the item.
             bool deleteSelection = selection != null && selection.transform.parent.gameObject == go;
+            int index = grid.inst.GetIndex(go.transform);
             if (deleteSelection)
             {
                 selection.transform.parent = transform;
@@ -313,6 +314,10 @@ namespace mitevex
                     value--;
                 }
                 onSelect(value);
+            }
+            else if (index >= 0 && index < value)
+            {
+                value--; // the selected item moved up one place
             }
             reposition();
             return true;

@@ -187,13 +187,27 @@ namespace LuaInterface
                 try {
                     r = s.Call(f, args);
                 } catch (ArgumentException) when (f.Type != DataType.Function && f.Type != DataType.ClrFunction) {
-                    // A value with no __call (e.g. luaL_loadbuffer's error message) fails as in Lua, with LUA_ERRRUN.
+                    // A value with no __call fails as in Lua, with LUA_ERRRUN.
                     throw new ScriptRuntimeException("attempt to call a " + f.Type.ToLuaTypeString() + " value");
                 }
                 DynValue[] rs = r.Type == DataType.Tuple ? r.Tuple : r.Type == DataType.Void ? new DynValue[0] : new[] { r };
                 stack.AddRange(nResults < 0 ? rs : rs.Concat(Enumerable.Repeat(DynValue.Nil, nResults)).Take(nResults));
                 return r;
             });
+        }
+
+        /// The value at index (from the top when negative) as a string, or null when it is neither a string nor a number.
+        public static string lua_tostring(IntPtr L, int index)
+        {
+            List<DynValue> stack = LuaState.of(L).stack;
+            return stack[index < 0 ? stack.Count + index : index - 1].CastToString();
+        }
+
+        /// Takes n values off the top of the stack.
+        public static void lua_pop(IntPtr L, int n)
+        {
+            List<DynValue> stack = LuaState.of(L).stack;
+            stack.RemoveRange(stack.Count - n, n);
         }
     }
 
