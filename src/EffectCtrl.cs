@@ -48,7 +48,7 @@ public class EffectCtrl : MonoBehaviour
                 mBoxCollider = colliderObj.GetComponent<BoxCollider>();
 				// With isLock, the collider stays off until Start and is turned off again by
 				// unLock. If stayTime is zero or below, it stays on.
-				mBoxCollider.enabled = false;
+				if (mBoxCollider != null) mBoxCollider.enabled = false;
             }
 			if(mBoxCollider == null)
 			{

@@ -81,7 +81,7 @@ public class GameJson
         StringWriter sb = new StringWriter();
         foreach(var data in ds)
         {
-            sb.WriteLine(string.Format("{0} = {1}", data.Key.ToString(), data.Value.ToString()));
+            sb.WriteLine(string.Format("{0} = {1}", data.Key.ToString(), data.Value));
         }
 
         return sb.ToString();

@@ -123,7 +123,7 @@ public class LevelHelper : MonoBehaviour
 		gestureSum = Vector2.zero;
 		gestureLength = 0;
 		Vector2 previousDelta = Vector2.zero;
-		for (int i = 0; i < gestureDetector.Count - 2; ++i)
+		for (int i = 0; i < gestureDetector.Count - 1; ++i)
 		{
 			Vector2 delta = gestureDetector[i + 1] - gestureDetector[i];
 			float deltaMag = delta.magnitude;
@@ -245,7 +245,7 @@ public class LevelHelper : MonoBehaviour
 	public static bool parseError(string message)
 	{
 		// 处理luajit和xlua的错误
-		Match m = Regex.Match(message, @".*(D:.*\.php).*on line.*(\d+)", RegexOptions.IgnoreCase);
+		Match m = Regex.Match(message, @".*(D:.*\.php).*on line\D*(\d+)", RegexOptions.IgnoreCase);
 		if (m.Success)
 		{
 			luaErrorPath = m.Groups[1].Value;

@@ -21,7 +21,9 @@ public class UIFPS : MonoBehaviour
 	{
 		for(;;)
 		{
-			yield return new WaitForSeconds(1.0f);
+			// One second of real time, whatever the time scale.
+			float end = Time.realtimeSinceStartup + 1.0f;
+			while (Time.realtimeSinceStartup < end) yield return null;
 			if (mLabel.enabled) mLabel.text = mFrames.ToString();
 			// The label shows frames counted over the last second, after which the count restarts.
 			mFrames = 0;

@@ -10,7 +10,7 @@ public class abLoader : MonoBehaviour
 	public const int BUNDLE_KEEPTIME = 600;
 	public static string abSrcDir = "absrc";
 	public static string abDir = "ab";
-	public static string serverURL = "http://127.0.0.1/ab/android";
+	public static string serverURL = "http://127.0.0.1/ab";
 	private static byte[] CRYPT_KEY = new byte[] {
 		0x00,
 		0x00,
@@ -226,6 +226,7 @@ public class abLoader : MonoBehaviour
 			}
 			if (www.error != null || t >= 5f) {
 				Debug.LogWarning("downlaod failed: " + url);
+				www.Dispose();
 				cb(null);
 				yield break;
 			}
@@ -298,7 +299,14 @@ public class abLoader : MonoBehaviour
 			}
 
 			if (ab != null) {
-				addAbCache(abFile, ab, keepTime);
+				// another load of the same bundle may have cached it meanwhile
+				ac = getAbCache(abFile);
+				if (ac == null) {
+					addAbCache(abFile, ab, keepTime);
+				} else {
+					ab.Unload(false);
+					ab = ac.handle;
+				}
 			}
 
 			if (cb != null)
@@ -459,7 +467,7 @@ public class abLoader : MonoBehaviour
 
 	public static string abURL(string abPath)
 	{
-		return Path.Combine(serverURL, "android/" + abPath);
+		return serverURL.TrimEnd('/') + "/android/" + abPath;
 	}
 
 	public static abLoader newInstance(GameObject parent = null)

@@ -193,8 +193,8 @@ public class abPatch
 		if (!this.abmCur.save(this.curInfoFilePath))
 		{
 			Debug.LogWarning("save cur abInfoManager failed, use copy.");
-			System.IO.File.Copy(abLoader.abFilePath(downloadInfoFilename), abLoader.abFilePath(curInfoFilePath), true);
-			Debug.LogWarning("update infofile: " + abLoader.abFilePath(downloadInfoFilename) + " => " + abLoader.abFilePath(curInfoFilePath));
+			System.IO.File.Copy(abLoader.abFilePath(downloadInfoFilename), curInfoFilePath, true);
+			Debug.LogWarning("update infofile: " + abLoader.abFilePath(downloadInfoFilename) + " => " + curInfoFilePath);
 		}
 		yield return 0;
 	}

@@ -777,6 +777,7 @@ public class gcChar : gcObject
 					var clips = mAnim.GetCurrentAnimationClipState(0);
 					if (clips.Length <= 0) {
 						Debug.Log("waitAnimationRoutine clips length is 0!");
+						coWaitAnim = null;
 						yield break;
 					}
 						

@@ -77,7 +77,8 @@ public class testAB : MonoBehaviour {
 
         ginst.name = Path.GetFileNameWithoutExtension(dpath);
 
-        GameObject groot = LuaWin.UIRoot.FindChild("UI").gameObject;
+        Transform troot = LuaWin.UIRoot.FindChild("UI");
+        GameObject groot = troot != null ? troot.gameObject : null;
         if (groot != null)
         {
             Vector3 pos = ginst.transform.localPosition;

@@ -42,7 +42,7 @@ public class testSound : MonoBehaviour
         if( soundID > 0 )
         {
             string path = "audio/sound/" + string.Format("{0:d4}", soundID);
-            return audioMag.playSound(path, Vector3.zero, parent, flag, ext);
+            return audioMag.playSound(path, pos, parent, flag, ext);
 	    }
         return null;
     }

@@ -81,9 +81,11 @@ public class DataTests : GameTest
         var gm = StartGame(Globals);
         Write("save/2ab/ui/a.ab", Bundle(("hello.txt", "hi"), ("box.prefab", ": BoxCollider")));
         Write("save/2ab/ui/b.ab", Bundle(("b.txt", "bee")));
-        AssetBundle b = null, again = null;
+        AssetBundle b = null, b2 = null, again = null;
         gm.StartCoroutine(abLoader.loadBundleLocalAsync("ui/b.ab", ab => b = ab));
-        Assert.True(Wait(() => b != null));
+        gm.StartCoroutine(abLoader.loadBundleLocalAsync("ui/b.ab", ab => b2 = ab));
+        Assert.True(Wait(() => b != null && b2 != null));
+        Assert.Same(b, b2);
         Assert.Equal("bee", ((TextAsset)b.mainAsset).text);
         Assert.Same(b, abLoader.loadBundleLocal("ui/b.ab")); // b (kept 600 s) ends at the old end; it must not hold back a (5 s)
 
@@ -151,5 +153,6 @@ public class DataTests : GameTest
         Assert.Null(gj.str(12, "n"));
         Assert.False(new GameJson("[1, 2]").hasData);
         Assert.False(new GameJson("{ bad").hasData);
+        Assert.Equal("a = \nb = 1\n", new GameJson("{ \"a\": null, \"b\": 1 }").ToString());
     }
 }
