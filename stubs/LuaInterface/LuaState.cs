@@ -183,13 +183,7 @@ namespace LuaInterface
             DynValue[] args = stack.GetRange(at + 1, nArgs).ToArray();
             stack.RemoveRange(at, nArgs + 1);
             return onStack(L, 2, false, s => {
-                DynValue r;
-                try {
-                    r = s.Call(f, args);
-                } catch (ArgumentException) when (f.Type != DataType.Function && f.Type != DataType.ClrFunction) {
-                    // A value with no __call fails as in Lua, with LUA_ERRRUN.
-                    throw new ScriptRuntimeException("attempt to call a " + f.Type.ToLuaTypeString() + " value");
-                }
+                DynValue r = s.Call(f, args);
                 DynValue[] rs = r.Type == DataType.Tuple ? r.Tuple : r.Type == DataType.Void ? new DynValue[0] : new[] { r };
                 stack.AddRange(nResults < 0 ? rs : rs.Concat(Enumerable.Repeat(DynValue.Nil, nResults)).Take(nResults));
                 return r;
