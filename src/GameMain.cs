@@ -365,7 +365,7 @@ public class GameMain : MonoBehaviour {
         yield break;
     }
 
-    public static void loadBundleAsync(string abFile, System.Object fnLua, float keepTime = 600) {
+    public static void loadBundleAsync(string abFile, System.Object fnLua, float keepTime = abLoader.BUNDLE_KEEPTIME) {
         if (inst.useAssetBundle) {
             inst.StartCoroutine(abLoader.loadBundleLocalAsync(abFile, ab => {
                 if (fnLua != null) {
@@ -757,7 +757,7 @@ public class GameMain : MonoBehaviour {
 
     public static Texture loadTexture(string name) {
         if (inst.useAssetBundle) {
-            var ab = abLoader.loadBundleLocal(AB_CORE_DIR + "texture.ab", 600);
+            var ab = abLoader.loadBundleLocal(AB_CORE_DIR + "texture.ab", abLoader.BUNDLE_KEEPTIME);
             if (ab != null) {
                 return ab.Load(name, typeof(Texture)) as Texture;
             }

@@ -265,7 +265,7 @@ public class LevelHelper : MonoBehaviour
 		if (mc.Count > 0)
 		{
 			m = mc[mc.Count - 1];
-			luaErrorPath = string.Format("{0}/{1}{2}", Application.dataPath, "1res/", m.Groups[1].Value);
+			luaErrorPath = string.Format("{0}/{1}{2}", Application.dataPath, GameMain.AB_SRC_DIR, m.Groups[1].Value);
 			int.TryParse(m.Groups[2].Value, out luaErrorLine);
 			return true;
 		}

@@ -393,7 +393,7 @@ public class abLoader : MonoBehaviour
 	public static bool	loadAbInfos(string fullpath = null)
 	{
 		if (string.IsNullOrEmpty(fullpath)) {
-			fullpath = abFilePath("abInfos.bytes");
+			fullpath = abFilePath(GameMain.AB_INFOFILE);
 		}
 		return abInfoManager.load(fullpath, out abInfos);
 	}

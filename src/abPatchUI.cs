@@ -78,7 +78,7 @@ public class abPatchUI : MonoBehaviour
         ucBase.sLangStrFunc = langStr;
 
         gm.gameObject.SetActive(false);
-        abLoader.init("1res/", "2ab/", null, GameMain.CRYPT_KEY);
+        abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, GameMain.CRYPT_KEY);
 
         Debug.Log("===abPatchUI.Start()");
 
@@ -180,9 +180,9 @@ public class abPatchUI : MonoBehaviour
 
     void Update()
     {
-        // Once init flag 2 is set the download bars are ignored and only loading progress is
+        // Once INITFLAG_PATCH is set the download bars are ignored and only loading progress is
         // shown.
-        if (gm.isInited(2))
+        if (gm.isInited(GameMain.INITFLAG_PATCH))
         {
             barLoading.value = gm.loadingProcess;
         }
@@ -249,9 +249,9 @@ public class abPatchUI : MonoBehaviour
     // 3. reload all assets
     public void doHandshake()
     {
-        abp = new abPatch("abInfos.bytes", "abInfos.bytes");
+        abp = new abPatch(GameMain.AB_INFOFILE, GameMain.AB_INFOFILE);
 
-        Debug.Log("abVersion from infofile: " + abp.version + ", file: " + abLoader.abFilePath("abInfos.bytes"));
+        Debug.Log("abVersion from infofile: " + abp.version + ", file: " + abLoader.abFilePath(GameMain.AB_INFOFILE));
         lblVersion.text = "v" + abp.version;
 
         Debug.Log("profile: " + mProfile["name"] + ", build ver: " + mProfile["version"] +
@@ -364,23 +364,23 @@ public class abPatchUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Disables this listener before activating GameMain, leaving only one active listener. Flag 2
-    /// starts GameMain loading; this screen closes once isInited(14) holds, which also waits on
-    /// flag 8 from the story.
+    /// Disables this listener before activating GameMain, leaving only one active listener.
+    /// INITFLAG_PATCH starts GameMain loading; this screen closes once INITFLAG_PATCH_COMPLETE holds,
+    /// which also waits on INITFLAG_LOGO_STORY from the story.
     /// </summary>
     IEnumerator waitGameInit()
     {
         lblLoading.text = strings.str(9902, "string");
         mAudioListener.enabled = false;
         gm.gameObject.SetActive(true);
-        gm.setInitFlag(2);
+        gm.setInitFlag(GameMain.INITFLAG_PATCH);
 
         goLoading.SetActive(true);
         goDownload.SetActive(false);
 
         Debug.Log("WAIT FOR GAMEMAIN LOADING.......................");
         var t = utils.tick;
-        while (!gm.isInited(14))
+        while (!gm.isInited(GameMain.INITFLAG_PATCH_COMPLETE))
         {
             yield return 0;
         }
@@ -410,11 +410,11 @@ public class abPatchUI : MonoBehaviour
         yield return new WaitForSeconds(tween.duration + 1f);
         logo.SetActive(false);
 
-        // Without a story background, flag 8 is set at once so loading is not held waiting for the
-        // story.
+        // Without a story background, INITFLAG_LOGO_STORY is set at once so loading is not held
+        // waiting for the story.
         if (bg == null)
         {
-            gm.setInitFlag(8);
+            gm.setInitFlag(GameMain.INITFLAG_LOGO_STORY);
         }
         else
         {
@@ -451,7 +451,7 @@ public class abPatchUI : MonoBehaviour
             }
             if (page != null) page.SetActive(false);
             story.SetActive(false);
-            gm.setInitFlag(8);
+            gm.setInitFlag(GameMain.INITFLAG_LOGO_STORY);
             if (musicStage != null)
             {
                 mAudioSource.clip = musicStage;

@@ -16,7 +16,7 @@ public class testAB : MonoBehaviour {
     void Start ()
     {
         GameMain.init(true, false);
-        abLoader.abDir = "2ab/";
+        abLoader.abDir = GameMain.AB_DIR;
         createAbObj(1);
     }
 
@@ -59,7 +59,7 @@ public class testAB : MonoBehaviour {
     {
         Debug.Log("instanceAbFile: "+dpath);
 
-        AssetBundle bundle = abLoader.loadBundleLocal(dpath, 600f);
+        AssetBundle bundle = abLoader.loadBundleLocal(dpath, abLoader.BUNDLE_KEEPTIME);
         if (bundle == null)
         {
             Debug.LogError("instance FAILED!");

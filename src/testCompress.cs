@@ -146,7 +146,7 @@ public class testCompress : MonoBehaviour
     //-----------------------------------------------------------
     void test4()
     {
-        abLoader.init("1res/", "2ab/", null, "YOUR_AB_KEY");
+        abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, "YOUR_AB_KEY");
 
         string src = utils.dataPath + "/2ab/0/abScripts.ab";
         Debug.Log("file: " + src);
@@ -161,7 +161,7 @@ public class testCompress : MonoBehaviour
 
     void test3()
     {
-        abLoader.init("1res/", "2ab/", null, "YOUR_AB_KEY");
+        abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, "YOUR_AB_KEY");
 
         string src = abLoader.destPath( "0/abFonts.ab" );
         Debug.Log("file: " + src);
@@ -172,7 +172,7 @@ public class testCompress : MonoBehaviour
 
     void test2()
     {
-        abLoader.init("1res/", "2ab/", null, "YOUR_AB_KEY");
+        abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, "YOUR_AB_KEY");
 
         string fp = utils.dataPath + "/abInfos.bytes.tmp.bytes";
         abLoader.loadAbInfos(fp);

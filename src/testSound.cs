@@ -25,7 +25,7 @@ public class testSound : MonoBehaviour
 
         for (int i = 0; i < 20; ++i)
         {
-            string path = "audio/sound/" + string.Format("{0:d4}", 3);
+            string path = GameMain.SOUND_DIR + string.Format("{0:d4}", 3);
             audioMag.playSoundByPos(path, new Vector3(100, 100, 0), flag, ".ogg");
         }
         yield return null;
@@ -41,7 +41,7 @@ public class testSound : MonoBehaviour
     {
         if( soundID > 0 )
         {
-            string path = "audio/sound/" + string.Format("{0:d4}", soundID);
+            string path = GameMain.SOUND_DIR + string.Format("{0:d4}", soundID);
             return audioMag.playSound(path, pos, parent, flag, ext);
 	    }
         return null;
