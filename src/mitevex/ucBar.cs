@@ -46,13 +46,13 @@ namespace mitevex {
 		}
 
 		override protected bool handleEvent(int evt, System.Object fnLua, System.Object[] args) {
-			// Ids 10 and 11 add Lua handlers on each call; other ids return false as unhandled.
-			if (evt == 10) { //onValueChanged
+			// evtChange and evtDragFinished add Lua handlers on each call; other ids return false as unhandled.
+			if (evt == evtChange) { //onValueChanged
 				EventDelegate.Add(inst.onChange, delegate() {
 					this.onLua(this.gameObject, fnLua, args);
 				});
 				return true;
-			} else if (evt == 11) { //onDragEnd
+			} else if (evt == evtDragFinished) { //onDragEnd
 				// Runs once the user finishes dragging, not on every value change.
 				inst.onDragFinished += delegate() {
 					this.onLua(this.gameObject, fnLua, args);

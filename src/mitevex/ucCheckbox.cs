@@ -34,9 +34,9 @@ namespace mitevex
 
 		protected override bool handleEvent(int evt, object fnLua, object[] args)
 		{
-			// Event 10 attaches the Lua callback to onChange; each call adds another handler, none
+			// evtChange attaches the Lua callback to onChange; each call adds another handler, none
 			// are removed here.
-			if(evt == 10)
+			if(evt == evtChange)
 			{
 				EventDelegate.Add(inst.onChange, () => { onLua(gameObject, fnLua, args); });
 				return true;

@@ -3,8 +3,8 @@ using UnityEngine;
 namespace mitevex
 {
 	/// <summary>
-	/// Holds drag hooks that Lua scripts fill in through events 17 and 18; each registration
-	/// appends to the delegate chain.
+	/// Holds drag hooks that Lua scripts fill in through evtDragDropStart and evtDragDropRelease;
+	/// each registration appends to the delegate chain.
 	/// </summary>
 	public class ucDragCamera : ucBase {
 		[HideInInspector]
@@ -22,13 +22,13 @@ namespace mitevex
 
 		protected override bool handleEvent(int evt, object fnLua, object[] args)
 		{
-			if(evt == 17)
+			if(evt == evtDragDropStart)
 			{
 				// With several handlers chained, the caller gets only the last handler's bool.
 				onCamDragDropStart += (dragging) => { return (bool)onLuaRet(dragging, fnLua, args); };
 				return true;
 			}
-			else if(evt == 18)
+			else if(evt == evtDragDropRelease)
 			{
 				// The drop target is appended to the Lua arguments, so the script receives it
 				// after its own args.

@@ -34,7 +34,7 @@ namespace mitevex
 
 		protected override bool handleEvent(int evt, object fnLua, object[] args)
 		{
-			if(evt == 10)
+			if(evt == evtChange)
 			{
 				EventDelegate.Add(inst.onChange, () => { onLua(gameObject, fnLua, args); });
 				return true;

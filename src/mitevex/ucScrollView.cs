@@ -498,27 +498,27 @@ namespace mitevex
         {
             switch (evt)
             {
-                case 11: // dragFinish
+                case evtDragFinished: // dragFinish
                     inst.onDragFinished += delegate () {
                         onLua(gameObject, fnLua, args);
                     };
                     return true;
-                case 12: // dragStart
+                case evtDragStarted: // dragStart
                     inst.onDragStarted += delegate () {
                         onLua(gameObject, fnLua, args);
                     };
                     return true;
-                case 13: // momentumMove
+                case evtMomentumMove: // momentumMove
                     inst.onMomentumMove += delegate () {
                         onLua(gameObject, fnLua, args);
                     };
                     return true;
-                case 14: // stop
+                case evtStoppedMoving: // stop
                     inst.onStoppedMoving += delegate () {
                         onLua(gameObject, fnLua, args);
                     };
                     return true;
-                case 5: // select
+                case evtSelect: // select
                     onSelectFunc += delegate (GameObject selectObj, int index) {
                         // Lua indices start at 1, so index 0 is passed as 1.
                         onLua(selectObj, fnLua, utils.appendArgs(index + 1, args)); // +1, remove cs zero
