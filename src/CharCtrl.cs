@@ -33,27 +33,28 @@ public class CharCtrl : MonoBehaviour {
 
     public void ShootAttObj(int attObjID)
     {
-        owner.shootAttObj(2000f, attObjID);
+        owner.shootAttObj(GameMain.ATTOBJ_SHOOT_SPEED, attObjID);
     }
 
     public void ThrowAttObj(int attObjID)
     {
-        owner.shootAttObj(1200f, attObjID);
+        owner.shootAttObj(GameMain.ATTOBJ_THROW_SPEED, attObjID);
     }
 
     /// <summary>
     /// Shoot and Throw differ from ShootAttObj and ThrowAttObj in taking the speed as an argument
-    /// and always passing object ID 0. A speed of zero or below falls back to 2000 or 1200.
+    /// and always passing object ID 0. A speed of zero or below falls back to ATTOBJ_SHOOT_SPEED or
+    /// ATTOBJ_THROW_SPEED.
     /// </summary>
     public void Shoot(float speed)
     {
-        if (speed <= 0) speed = 2000f;
+        if (speed <= 0) speed = GameMain.ATTOBJ_SHOOT_SPEED;
         owner.shootAttObj(speed, 0);
     }
 
     public void Throw(float speed)
     {
-        if (speed <= 0) speed = 1200f;
+        if (speed <= 0) speed = GameMain.ATTOBJ_THROW_SPEED;
         owner.shootAttObj(speed, 0);
     }
 }

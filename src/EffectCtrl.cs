@@ -33,7 +33,7 @@ public class EffectCtrl : MonoBehaviour
     /// <summary>
     /// Sorting order given to every sprite and particle renderer under this effect.
     /// </summary>
-    public int plane = 20000;
+    public int plane = GameMain.PLANE_EFFECT;
 
     void Awake()
     {

@@ -419,7 +419,7 @@ public class gcChar : gcObject
 		mSize = boxSize;
 		
 		if (mRenderOrder == 0) {
-			plane = 1000;
+			plane = GameMain.PLANE_CHAR;
 		}
 		
 		// The 2D collider is made 200 taller than the measured size; mSize keeps the original.
@@ -430,7 +430,7 @@ public class gcChar : gcObject
 		if (mShadow != null) {
 			// The shadow width is scaled relative to a 64-unit-wide body.
 			mShadow.localScale = new Vector3( mShadow.localScale.x * mSize.x / 64, mShadow.localScale.y, mShadow.localScale.z); // resize
-			mShadow.renderer.sortingOrder = 950;
+			mShadow.renderer.sortingOrder = GameMain.PLANE_SHADOW;
 		}
 	}
 
@@ -450,9 +450,9 @@ public class gcChar : gcObject
 	public int noDetectCnt = 0;
 
 	/// <summary>
-	/// Casts forward along the facing direction, using layer 10 for allies and layer 9 for enemies.
-	/// Returns null when there is no 2D collider or no ally or enemy alignment. A hit is kept only
-	/// if it is active and an enemy; it also sets mHitPos.
+	/// Casts forward along the facing direction, on the foe layer for allies and the home layer for
+	/// enemies. Returns null when there is no 2D collider or no ally or enemy alignment. A hit is kept
+	/// only if it is active and an enemy; it also sets mHitPos.
 	/// </summary>
 	public gcObject raycastEnemy(float distance)
 	{
@@ -463,9 +463,9 @@ public class gcChar : gcObject
 		
 		int mask = 0;		
 		if (align == eAlign.Ally) {
-			mask = 1<<10;
+			mask = 1<<GameMain.LAYER_ALIGN_FOE;
 		} else if (align == eAlign.Enemy) {
-			mask = 1<<9;
+			mask = 1<<GameMain.LAYER_ALIGN_HOME;
 		} else 
 			return null;
 
@@ -557,7 +557,7 @@ public class gcChar : gcObject
 		if (explodeEffectID > 0) {
 			// The effect is drawn just above the target, or on a high fixed layer when there is no
 			// target.
-			var layer = mTarget == null ? 20000 : mTarget.plane+1;
+			var layer = mTarget == null ? GameMain.PLANE_EFFECT : mTarget.plane+1;
 			var eff = GameMain.playEffect(explodeEffectID, null, p, layer);
 			eff.transform.localScale = transform.localScale;
 		}
@@ -623,9 +623,9 @@ public class gcChar : gcObject
 		gcAttObj.onShootArrive onShootArrive = onShootHit;
 		float tm = gcAtt.shoot(speed, posX, gcAtt.pos.y, onShootArrive);
 		
-		// A safety destroy 3s after the expected arrival, in case the arrival callback never
-		// fires.
-		Destroy(gcAtt.gameObject, tm + 3);
+		// A safety destroy ATTOBJ_LIFETIME seconds after the expected arrival, in case the arrival
+		// callback never fires.
+		Destroy(gcAtt.gameObject, tm + GameMain.ATTOBJ_LIFETIME);
 	}
 	
 	public GameObject playEffect(int eid)
