@@ -878,13 +878,12 @@ public class GameMain : MonoBehaviour {
 		string path = LUA_DIR + luaFilePath;
 
 		if (!LuaUnity.useAssetBundle) {
-            var localPath = string.Format("{0}/{1}", utils.dataPath, LUA_SRCDIR + luaFilePath);
 			_asset = LuaUnity.loadAsset<TextAsset>(path, ".bytes", null) as TextAsset;
 
 		} else {
 
-			var dontcare = abLoader.getBuildAsDirFile(LUA_DIR + luaFilePath);
-			_asset = LuaUnity.loadAsset<TextAsset>(path, ".bytes", dontcare) as TextAsset;
+			var abFile = abLoader.getBuildAsDirFile(LUA_DIR + luaFilePath);
+			_asset = LuaUnity.loadAsset<TextAsset>(path, ".bytes", abFile) as TextAsset;
 		}
 		
 		if (_asset != null) {
@@ -966,15 +965,15 @@ public class GameMain : MonoBehaviour {
     public static bool isNpc(gcObject gc) {
         // These compare the low 16 bits of objClass. For the OBJCLASS_CHAR_ constants, 0x30001
         // (NPC) gives 1, 0x30002 (hero) gives 2 and 0x30004 (castle) gives 4.
-        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & ALIGNMASK_ALL) == ALIGN_HOME;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & 0xFFFF) == 1;
     }
 
     public static bool isHero(gcObject gc) {
-        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & ALIGNMASK_ALL) == ALIGN_FOE;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & 0xFFFF) == 2;
     }
 
     public static bool isCastle(gcObject gc) {
-        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & ALIGNMASK_ALL) == 4;
+        return (gc.objClass & OBJCLASS_CHAR) == OBJCLASS_CHAR && (gc.objClass & 0xFFFF) == 4;
     }
 
     public static BetterList<gcChar> getCharsByType(int targetType, int x1, int x2, int num, gcChar owner) {
@@ -984,20 +983,20 @@ public class GameMain : MonoBehaviour {
 
         switch (targetType) {
             case TARGET_ALL: {
-                    return getCharsByRange(ALIGNMASK_ALL, OBJCLASSMASK_CHAR, -100000, 100000, ICON_PLAYER, null);
+                    return getCharsByRange(ALIGNMASK_ALL, OBJCLASSMASK_CHAR, -100000, 100000, 10000, null);
                 }
 
             case TARGET_HOME: {
-                    return getCharsByRange(owner.align, OBJCLASSMASK_CHAR, -100000, 100000, ICON_PLAYER, null);
+                    return getCharsByRange(owner.align, OBJCLASSMASK_CHAR, -100000, 100000, 10000, null);
                 }
 
             case TARGET_FOE: {
-                    return getCharsByRange(opAlign, OBJCLASSMASK_CHAR, -100000, 100000, ICON_PLAYER, null);
+                    return getCharsByRange(opAlign, OBJCLASSMASK_CHAR, -100000, 100000, 10000, null);
                 }
 
             case TARGET_RANDOM: {
                     // search all chars
-                    getCharsByRange(ALIGNMASK_ALL, OBJCLASSMASK_CHAR_NOCASTLE, -100000, 100000, ICON_PLAYER, null);
+                    getCharsByRange(ALIGNMASK_ALL, OBJCLASSMASK_CHAR_NOCASTLE, -100000, 100000, 10000, null);
                     if (mChars.size > 0) {
                         // found chars
                         int idx = mitevex.utils.rand(mChars.size);
@@ -1013,7 +1012,7 @@ public class GameMain : MonoBehaviour {
                 }
 
             case TARGET_RANDOM_HOME: {
-                    getCharsByRange(owner.align, OBJCLASSMASK_CHAR_NOCASTLE, -100000, 100000, ICON_PLAYER, null);
+                    getCharsByRange(owner.align, OBJCLASSMASK_CHAR_NOCASTLE, -100000, 100000, 10000, null);
                     if (mChars.size > 0) {
                         // found chars
                         int idx = mitevex.utils.rand(mChars.size);
@@ -1025,7 +1024,7 @@ public class GameMain : MonoBehaviour {
                 }
 
             case TARGET_RANDOM_FOE: {
-                    getCharsByRange(opAlign, OBJCLASSMASK_CHAR_NOCASTLE, -100000, 100000, ICON_PLAYER, null);
+                    getCharsByRange(opAlign, OBJCLASSMASK_CHAR_NOCASTLE, -100000, 100000, 10000, null);
                     if (mChars.size > 0) {
                         // found chars
                         int idx = mitevex.utils.rand(mChars.size);

@@ -396,7 +396,7 @@ public class abPatchUI : MonoBehaviour
     {
         GameObject page = null;
 
-        var gIsSkipStory = false;
+        var isSkipStory = false;
 
         var bgTrans = story.transform.FindChild("bg");
         var bg = bgTrans != null ? bgTrans.gameObject : null;
@@ -420,7 +420,7 @@ public class abPatchUI : MonoBehaviour
         {
             UIEventListener.Get(bg).onClick += (o) =>
             {
-                gIsSkipStory = true;
+                isSkipStory = true;
             };
 
             if (musicOP != null)
@@ -443,11 +443,11 @@ public class abPatchUI : MonoBehaviour
                 var t = 0f;
                 while (t < durations[i])
                 {
-                    if (gIsSkipStory) break;
+                    if (isSkipStory) break;
                     t += Time.deltaTime;
                     yield return null;
                 }
-                if (gIsSkipStory) break;
+                if (isSkipStory) break;
             }
             if (page != null) page.SetActive(false);
             story.SetActive(false);

@@ -9,10 +9,10 @@ public class testCompress : MonoBehaviour
     //-------------------------------------------------------------------
     void Start ()
     {
-        test11();
+        testAbEncode();
     }
 
-    private void test11()
+    private void testAbEncode()
     {
         string fp = Application.dataPath + "/0rg/02font/font1_24.ttf";
         byte[] bytes = utils.loadFile(fp);
@@ -37,7 +37,7 @@ public class testCompress : MonoBehaviour
         Debug.Log("COMPLETED. " + (utils.tick - t0) + " secs");
     }
 
-    private void test10()
+    private void testClzfFile()
     {
         string fp = Application.dataPath + "/0rg/02font/font1_24.ttf";
         byte[] bytes = utils.loadFile(fp);
@@ -62,7 +62,7 @@ public class testCompress : MonoBehaviour
         Debug.Log("COMPLETED. " + (utils.tick - t0) + " secs");
     }
 
-    private void test9()
+    private void testClzfString()
     {
         string s0 = "abcde12345";
         byte[] bytes0 = utils.str2bytes(s0);
@@ -93,7 +93,7 @@ public class testCompress : MonoBehaviour
         Debug.Log(sw.ToString());
     }
 
-    void test8()
+    void testCompressPrefab()
     {
         SevenZip.Compression.LZMA.Helper.initKey(utils.str2bytes("YOUR_AB_KEY"));
         string fp = Application.dataPath + "/1res/0/abScripts.prefab";
@@ -105,7 +105,7 @@ public class testCompress : MonoBehaviour
         utils.compressFile(fp, fc);
     }
 
-    void test7()
+    void testCompressFile()
     {
         SevenZip.Compression.LZMA.Helper.initKey(utils.str2bytes("YOUR_AB_KEY"));
         string fp = Application.dataPath + "/readme.txt";
@@ -121,7 +121,7 @@ public class testCompress : MonoBehaviour
         utils.decompressFile(fc, fu);
     }
 
-    void test6()
+    void testBashStart()
     {
         string fpSh = Application.dataPath + "/a.sh";
         string fpLog = Application.dataPath + "/a.log";
@@ -132,7 +132,7 @@ public class testCompress : MonoBehaviour
         System.Diagnostics.Process.Start("/bin/bash", param);
     }
 
-    void test5()
+    void testSysCmd()
     {
         string fpSh = Application.dataPath + "/a.sh";
         string fpLog = Application.dataPath + "/c.txt";
@@ -144,7 +144,7 @@ public class testCompress : MonoBehaviour
     }
 
     //-----------------------------------------------------------
-    void test4()
+    void testLoadBundleAsync()
     {
         abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, "YOUR_AB_KEY");
 
@@ -159,7 +159,7 @@ public class testCompress : MonoBehaviour
         }));
     }
 
-    void test3()
+    void testLoadFontBundle()
     {
         abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, "YOUR_AB_KEY");
 
@@ -170,7 +170,7 @@ public class testCompress : MonoBehaviour
         Debug.Log("load ok");
     }
 
-    void test2()
+    void testLoadAbInfos()
     {
         abLoader.init(GameMain.AB_SRC_DIR, GameMain.AB_DIR, null, "YOUR_AB_KEY");
 
@@ -191,7 +191,7 @@ public class testCompress : MonoBehaviour
         }
     }
 
-    void test1()
+    void testCompressString()
     {
         SevenZip.Compression.LZMA.Helper.initKey(utils.str2bytes("YOUR_AB_KEY"));
         string s0 = "abcde12345";
@@ -209,7 +209,7 @@ public class testCompress : MonoBehaviour
 
     }
 
-    static void cz(AssetBundle ab)
+    static void logMainAsset(AssetBundle ab)
     {
         UnityEngine.Object obj = ab.mainAsset;
         Debug.Log(obj);

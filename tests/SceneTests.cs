@@ -30,7 +30,7 @@ public class SceneTests : GameTest
         var tc = Add<testCompress>("compress");
         Host.Frame();
         Assert.True(Logged("Log: COMPLETED."), string.Join("\n", log));
-        foreach (var m in new[] { "test1", "test7", "test9", "test10" }) Call(tc, m);
+        foreach (var m in new[] { "testCompressString", "testCompressFile", "testClzfString", "testClzfFile" }) Call(tc, m);
         Assert.Equal(2, log.Count(l => l == "Log: s2: abcde12345"));
         Assert.Equal(2, log.Count(l => l.StartsWith("Log: COMPLETED.")));
         Assert.Equal(File.ReadAllText(readme), File.ReadAllText(readme + ".unc.txt"));

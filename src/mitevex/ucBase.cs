@@ -236,9 +236,9 @@ namespace mitevex
 		public ucBase get(string goName, bool showWarning=true) {
 			GameObject obj = getObj (goName, showWarning);
 			if ( obj != null) {
-				ucBase ostrHandler = obj.GetComponent<ucBase> ();
-				if (ostrHandler != null) {
-					return ostrHandler;
+				ucBase uc = obj.GetComponent<ucBase> ();
+				if (uc != null) {
+					return uc;
 				} else {
 					if(showWarning) Debug.LogWarning ("component ucBase not found in " + this.name + ", name: " + goName, obj);
 				}
@@ -260,9 +260,9 @@ namespace mitevex
 
 
 			if ( goObj != null) {
-				ucBase ostrHandler = goObj.GetComponent<ucBase> ();
-				if (ostrHandler != null) {
-					return ostrHandler;
+				ucBase uc = goObj.GetComponent<ucBase> ();
+				if (uc != null) {
+					return uc;
 				} else {
 					Debug.LogWarning ("component ucBase not found in index :" + index);
 				}
@@ -402,12 +402,12 @@ namespace mitevex
 		protected void onLua(GameObject from, object luaFunc, params object[] args)
 		{
 			LuaFunction func = (LuaFunction)luaFunc;
-			ucBase ostrHandler = from.GetComponent<ucBase>();
-			if (ostrHandler == null) {
+			ucBase uc = from.GetComponent<ucBase>();
+			if (uc == null) {
 				func.Call (utils.appendArgs (from, args));
 			}
 			else {
-				func.Call( utils.appendArgs(ostrHandler, args) );
+				func.Call( utils.appendArgs(uc, args) );
 			}
 		}     
 
@@ -423,12 +423,12 @@ namespace mitevex
 
 			object[] parms;
 			LuaFunction func = (LuaFunction)luaFunc;
-			ucBase ostrHandler = from.GetComponent<ucBase>();
-			if (ostrHandler == null) {
+			ucBase uc = from.GetComponent<ucBase>();
+			if (uc == null) {
 				parms = func.Call (utils.appendArgs (from, args));
 			}
 			else {
-				parms = func.Call( utils.appendArgs(ostrHandler, args) );
+				parms = func.Call( utils.appendArgs(uc, args) );
 			}
 
 			if (parms != null && parms.Length > 0) {
@@ -673,12 +673,12 @@ namespace mitevex
             GameObject o = NGUITools.AddChild(parent, gameObject);
             if(newName != null)
                 o.name = newName;
-            ucBase ostrHandler = o.GetComponent<ucBase>();
-            if(ostrHandler == null) {
+            ucBase uc = o.GetComponent<ucBase>();
+            if(uc == null) {
                 Debug.LogWarning ("component ucBase not found in " + o.name);
             }
             else {
-                return ostrHandler;
+                return uc;
             }
             return null;
         }
@@ -691,12 +691,12 @@ namespace mitevex
 			GameObject o = NGUITools.AddChild(gameObject, addObj);
 			if(newName != null)
 				o.name = newName;
-			ucBase ostrHandler = o.GetComponent<ucBase>();
-			if(ostrHandler == null) {
+			ucBase uc = o.GetComponent<ucBase>();
+			if(uc == null) {
 				Debug.LogWarning ("component ucBase not found in " + o.name);
 			}
 			else {
-				return ostrHandler;
+				return uc;
 			}
 			return null;
 		}

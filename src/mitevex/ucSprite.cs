@@ -13,7 +13,7 @@ namespace mitevex
     {
         [HideInInspector]
         public UISprite inst;
-        private BoxCollider mEnabled; // 鼠标响应, 碰撞
+        private BoxCollider mCollider; // 鼠标响应, 碰撞
         private UILabel mLabel;
         private Rigidbody mRigidbody; // 启用物理
 
@@ -117,8 +117,8 @@ namespace mitevex
         {
             // Toggles only the BoxCollider on this object, which controls mouse response; the
             // sprite's look is unchanged.
-            get { utils.assert(mEnabled!=null, String.Format("ucButton {0} has no child named Label!",name)); return mEnabled.enabled; }
-            set { utils.assert(mEnabled!=null, String.Format("ucButton {0} has no child named Label!",name)); mEnabled.enabled=value;}
+            get { utils.assert(mCollider!=null, String.Format("ucButton {0} has no child named Label!",name)); return mCollider.enabled; }
+            set { utils.assert(mCollider!=null, String.Format("ucButton {0} has no child named Label!",name)); mCollider.enabled=value;}
         }
         
          public void setBottomAnchor(GameObject obj, float r, float abs)
@@ -151,7 +151,7 @@ namespace mitevex
             // A missing collider or rigidbody leaves its field null.
             if (inst.gameObject.GetComponent<BoxCollider>() != null)
             {
-                mEnabled = inst.gameObject.GetComponent<BoxCollider>();
+                mCollider = inst.gameObject.GetComponent<BoxCollider>();
             }
 
             if (inst.gameObject.GetComponent<Rigidbody>() != null)
