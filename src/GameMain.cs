@@ -683,8 +683,8 @@ public class GameMain : MonoBehaviour {
         stage.spawn = spawn;
 
         var spawnUI = mitevex.utils.tryChild(parent.transform, "spawnUI").gameObject;
-        var panel = spawnUI.AddComponent<UIPanel>();
-        var ucPanel = spawnUI.AddComponent<mitevex.ucPanel>();
+        spawnUI.AddComponent<UIPanel>();
+        spawnUI.AddComponent<mitevex.ucPanel>();
 		spawnUI.layer = LAYER_UI;
 
         stage.spawnUI = spawnUI;
@@ -722,7 +722,7 @@ public class GameMain : MonoBehaviour {
         }
         else if (iconID >= ICON_TREASURE) {
             if (iconID > ICON_TREASURE + 1000) {
-                atlasName = string.Format("0/at_treatureIcon1");
+                atlasName = "0/at_treatureIcon1";
             }
             else {
                 // 48 icons per atlas, numbered from 1. For example, 20001 to 20048 go to
@@ -752,7 +752,7 @@ public class GameMain : MonoBehaviour {
     }
 
     public static UIAtlas loadAtlas(string name) {
-        return (UIAtlas)LuaUnity.loadAtlas(ATLAS_DIR + name);
+        return LuaUnity.loadAtlas(ATLAS_DIR + name);
     }
 
     public static Texture loadTexture(string name) {

@@ -168,8 +168,7 @@ public class abLoader : MonoBehaviour
 		}
 		string url = abURL(abFile);
 
-		WWW www;
-		www = new WWW(url);
+		WWW www = new WWW(url);
 
 		if (cbInit != null) {
 			cbInit(www);

@@ -39,7 +39,7 @@ namespace mitevex
             	parent = (GameObject)GameObject.FindObjectOfType(typeof(GameObject));
 			}
             AudioManager mgr = utils.tryComponent<AudioManager>(parent);
-            AudioListener listener = utils.tryComponent<AudioListener>(parent);
+            utils.tryComponent<AudioListener>(parent);
             utils.tryComponent<AudioSource>(parent); // the music source
 
             mgr._audioParentObj = parent;

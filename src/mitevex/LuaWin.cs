@@ -101,8 +101,8 @@ namespace mitevex
             string s = wnd.name + "." + funcName;
 
             //销毁窗体时，可能lua函数不存在，不能使用assert来检查
-            if (funcName == "onDestroy") return LuaUnity.callLuaIfExist(s, utils.appendArgs((object)wnd, args));
-            return LuaUnity.callLua(s, utils.appendArgs((object)wnd, args));
+            if (funcName == "onDestroy") return LuaUnity.callLuaIfExist(s, utils.appendArgs(wnd, args));
+            return LuaUnity.callLua(s, utils.appendArgs(wnd, args));
         }
         /// <summary>
         /// 创建窗体
@@ -143,7 +143,7 @@ namespace mitevex
             // component is initialised.
             if (cWnd.haveLuaFile)
             {
-                object[] ret = loadLua(wndName);
+                loadLua(wndName);
             }
             return cWnd;
         }
@@ -165,7 +165,6 @@ namespace mitevex
             UIPanel p = utils.tryChild<UIPanel>(parent.transform, uiName + "Panel");
             p.depth = panelDepth;
             p.sortingOrder = panelDepth;
-            parent = p.gameObject;
             // The widget is instanced under the panel, not directly under the given parent.
             return createUI<T>(uiName, p.gameObject);
         }

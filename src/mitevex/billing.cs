@@ -68,7 +68,7 @@ public static class billing {
 		if (luaCallback == null) {
 			Debug.LogError( "onQueryInventory_OK error, luaCallback: " + luaCallback + ", running: " + running );
 		} else {
-			luaCallback.Call(utils.appendArgs((object)error, objs));
+			luaCallback.Call(utils.appendArgs(error, objs));
 		}
 	}
 	

@@ -24,7 +24,7 @@ namespace mitevex {
 		}
 		public override float w {
 			get {
-				return (float)inst.backgroundWidget.width;
+				return inst.backgroundWidget.width;
 			}
 			// Size is the background widget's in whole units; setting 120.7 stores 120.
 			set {
@@ -33,7 +33,7 @@ namespace mitevex {
 		}
 		public override float h {
 			get {
-				return (float)inst.backgroundWidget.height;
+				return inst.backgroundWidget.height;
 			}
 			set {
 				inst.backgroundWidget.height = (int)value;

@@ -300,9 +300,6 @@ namespace mitevex
 		public void collectChild() {
 			GameObject obj = null;
 			Transform t = transform;
-			if (t.childCount > 0) {				
-				var timeStart = new TimeSpan(DateTime.Now.Ticks);
-			}
 			for (int i = 0; i < t.childCount; i++) {
 				obj = t.GetChild (i).gameObject;
 				if (cachedNames.ContainsKey (obj.name)) {
@@ -310,9 +307,6 @@ namespace mitevex
 				} else {
 					cachedNames.Add (obj.name, obj);
 				}
-			}
-			if (t.childCount > 0) {				
-				var timeCollect = new TimeSpan(DateTime.Now.Ticks);
 			}
 		}
 		#endregion
@@ -344,7 +338,7 @@ namespace mitevex
 		/// <typeparam name="T">The 1st type parameter.</typeparam>
         protected T initComponent<T>() where T: Component
         {
-			return this.initComponent<T>((Transform)null);
+			return this.initComponent<T>(null);
         }
 
 		/// <summary>
@@ -382,7 +376,7 @@ namespace mitevex
 
         protected Transform initChild(string name)
         {
-			return this.initChild(name, (Transform)null);
+			return this.initChild(name, null);
         }
 
         /// <summary>

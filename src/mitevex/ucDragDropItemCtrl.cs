@@ -37,7 +37,7 @@ namespace mitevex
 				if(mBase != null)
 				{
 					uiDragDropItemCtrl.mBase = mBase;
-					mBase.OnDragDropStart(go.gameObject);
+					mBase.OnDragDropStart(go);
 				}
 			}
 			else
