@@ -34,7 +34,7 @@ public class testAB : MonoBehaviour {
         string prefix = "Assets/" + abLoader.abDir;
         if (path.Length > prefix.Length)
         {
-            string fp = Path.ChangeExtension(path.Substring(prefix.Length), "ab");
+            string fp = Path.ChangeExtension(path.Substring(prefix.Length), abLoader.AB_EXT);
             abLoader.loadAbInfos();
             abLoader.loadDependBundleLocal(fp);
             GameObject ab = instaceAbFile(fp);
