@@ -52,7 +52,7 @@ public class abPatch
 			{
 				return 0.0f;
 			}
-			float pv = (float)this.downloadCount / (float)this.downloadTotal;
+			float pv = (float)this.downloadCount / this.downloadTotal;
 
 			if (pv >= 0.995f && pv < 1.0f)
 			{

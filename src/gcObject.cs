@@ -377,7 +377,7 @@ public class gcChar : gcObject
 				
 				if (hpBar != null) { 
 					mitevex.utils.assert(maxHp > 0, string.Format("char {0}({1}), maxHp<=0,", name, id) );
-					hpBar.value = (float)mHp / (float)maxHp; 
+					hpBar.value = (float)mHp / maxHp; 
 				}
 			}
 		}
@@ -456,7 +456,6 @@ public class gcChar : gcObject
 	/// </summary>
 	public gcObject raycastEnemy(float distance)
 	{
-		gcObject found = null;
 		if (bodyCol == null) {
 			return null;
 		}
@@ -478,11 +477,10 @@ public class gcChar : gcObject
 		RaycastHit2D hit = Physics2D.Raycast(p, flipSigned * Vector2.right, d, mask);
 		if (hit.collider != null) {
 			gcObject beCollider = hit.collider.GetComponent<gcObject>();
-			found = beCollider;
 			if (beCollider != null) {
 				if (beCollider.gameObject.activeSelf) {
-					if (isEnemy(found)) {
-						mTarget = found;
+					if (isEnemy(beCollider)) {
+						mTarget = beCollider;
 					}
 				}
 			}

@@ -45,7 +45,7 @@ namespace mitevex
             get
             {
                 // Example: a width of 1280 and a height of 720 give about 1.78.
-                return (float)ScrWidth / (float)ScrHeight;
+                return (float)ScrWidth / ScrHeight;
             }
         }
 
