@@ -212,14 +212,12 @@ public class EffectCtrl : MonoBehaviour
     /// </summary>
     public bool getClipIndex(AnimationClip AnmClip)
     {
-        int i = anm.GetClipCount();
         foreach (AnimationState state in anm)
         {
             if (state.name == AnmClip.name)
             {
                 return true;
             }
-            --i;
         }
         return false;
     }

@@ -214,8 +214,6 @@ public class LevelHelper : MonoBehaviour
 		Debug.LogWarning("this function was disabled now");
 	}
 
-	static utils.itComponentDelegate<ucWnd> ef;
-	
 	void OnEnable()
 	{
 	}
@@ -224,8 +222,6 @@ public class LevelHelper : MonoBehaviour
 	{	
 	}
 
-	static utils.itComponentDelegate<StageCtrl> eg;
-	
 	[ContextMenu("dump abinfos")]
 	public void dumpAbInfos()
 	{

@@ -21,12 +21,9 @@ public class dupObj : MonoBehaviour {
 		root.SetActive(true);
 		float x = target.transform.localPosition.x;
 		float y = target.transform.localPosition.y;
-		float z = target.transform.localPosition.z;
-		float scrX = -1.5f;
-		float scrY = -1.0f;
+		float scrX = -640;
+		float scrY = -360;
 		float scr = 1.0f;
-		scrX = -640;
-		scrY = -360;
 
 		for( int i = 0; i < rowNum; ++i )
 		{

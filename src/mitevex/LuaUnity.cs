@@ -191,9 +191,7 @@ namespace mitevex {
 
         /// 实例化
         public static GameObject instance(GameObject template, string name, GameObject parent, float x = 0, float y = 0, float z = 0) {
-            GameObject go = null;
-
-            go = UnityEngine.Object.Instantiate(template) as GameObject;
+            GameObject go = UnityEngine.Object.Instantiate(template) as GameObject;
             if (name != null) go.name = name;
             // The parent is set before localPosition, so x, y and z are relative to the parent.
             if (parent != null) go.transform.parent = parent.transform;
