@@ -152,7 +152,7 @@ namespace mitevex
             AudioClip ac = get(path, ext);
             if (ac == null)
             {
-                Debug.LogWarning(string.Format("playSound failed: " + path + ext));
+                Debug.LogWarning("playSound failed: " + path + ext);
                 return null;
             }
             if (ac != null)
@@ -203,7 +203,7 @@ namespace mitevex
             AudioClip ac = get(path, ext);
             if (ac == null)
             {
-                Debug.LogWarning(string.Format("playMusic failed: " + path + ext));
+                Debug.LogWarning("playMusic failed: " + path + ext);
                 return;
             }
             //专用于AudioClip音效的播放！

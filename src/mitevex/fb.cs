@@ -138,10 +138,10 @@ public class fb : MonoBehaviour {
 	    var picture = (Dictionary<string, object>)pictureObj;
 	    var data = (Dictionary<string, object>)picture["data"];
 
-	    object urlH = null;
-	    if (data.TryGetValue("url", out urlH))
+	    object url = null;
+	    if (data.TryGetValue("url", out url))
 	    {
-	        return (string)urlH;
+	        return (string)url;
 	    }
 	    return null;
 	}
