@@ -169,7 +169,7 @@ namespace mitevex
                 utils.assert(ucItem != null, "couldn't find UIDragScrollView item when click item: " + go.name);
                 t = ucItem.transform;
             }
-            onSelect(grid.inst.GetIndex(t.transform));
+            onSelect(grid.inst.GetIndex(t));
         }
         public void select(int index)
         {
